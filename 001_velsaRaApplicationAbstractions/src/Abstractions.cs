@@ -16,7 +16,13 @@ public enum EidTokenError
 {
     NotBundled, TokenNotFound, MultipleTokens, PinIncorrect, PinLocked, PinLengthInvalid,
     CertificateKeyMismatch, FormatNeedsSingleToken, ToolFailed, Pkcs11, PukIncorrect, PukBlocked,
-    SingleReaderRequired, Card
+    SingleReaderRequired, Card,
+    /// <summary>The token's reader cannot be told apart from the others, or the named reader holds no blank card.</summary>
+    ReaderMismatch,
+    /// <summary>The card's PC/SC reader, needed for a direct card command, cannot be named.</summary>
+    NativeReaderMissing,
+    /// <summary>No object (key or certificate) with the given id is on the token.</summary>
+    ObjectNotFound
 }
 
 public interface ICitizenCertificateService
@@ -49,12 +55,12 @@ public interface IEidTokenService
 {
     bool IsAvailable { get; }
     Task<EidTokenSnapshot> SnapshotAsync(CancellationToken ct = default);
-    Task InitializeAsync(string serial, string reader, string label, string pin, string puk,
+    Task InitializeAsync(string? serial, string? reader, string label, string pin, string puk,
         CancellationToken ct = default);
     Task<EidKeyPlan> PrepareIssuanceKeysAsync(string serial, string pin, CancellationToken ct = default);
     Task<byte[]> CsrAsync(string serial, string pin, byte[] keyId, CancellationToken ct = default);
     Task<bool> CompleteIssuanceAsync(string serial, string pin, EidKeySet keys, byte[] authCertificate,
-        byte[] signCertificate, string tokenLabel, CancellationToken ct = default);
+        byte[] signCertificate, string? tokenLabel, CancellationToken ct = default);
     Task CancelIssuanceAsync(string serial, string pin, EidKeySet keys, CancellationToken ct = default);
     Task<bool> SignTestAsync(string serial, string pin, byte[] keyId, CancellationToken ct = default);
     Task ChangePinAsync(string serial, string oldPin, string newPin, CancellationToken ct = default);

@@ -33,7 +33,7 @@ public static class PdfStamp
         if (chosen is not null)
         {
             // A caller-chosen box is marked Exact and tried once, with no fallback shapes.
-            return pades.Prepare(pdf, options with { Appearance = chosen.Value with { Exact = true } });
+            return pades.Prepare(pdf, options with { Appearance = chosen with { Exact = true } });
         }
         return Prepare(pades, pdf, options);
     }

@@ -8,4 +8,4 @@ using velsaRa.Domain.Tokens.Eid;
 /// </summary>
 public sealed record TokenIssuedCertificates(
     TokenIssuedCertificate Auth, TokenIssuedCertificate Sign,
-    IReadOnlyList<byte[]> Chain, TokenOrganization Organization);
+    IReadOnlyList<byte[]> Chain, TokenOrganization? Organization);

@@ -38,7 +38,7 @@ public sealed record EidTokenCertificate(
     {
         ArgumentNullException.ThrowIfNull(obj);
         ArgumentNullException.ThrowIfNull(revokedSerials);
-        if (obj.Kind != EidTokenObjectKind.Certificate || obj.Value is not { Length: > 0 } der)
+        if (obj.Kind != EidObjectKind.Certificate || obj.Value is not { Length: > 0 } der)
         {
             return null;
         }

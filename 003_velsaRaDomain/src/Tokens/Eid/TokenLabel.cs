@@ -116,7 +116,7 @@ public static class TokenLabel
     /// </summary>
     public static string For(
         TokenIssuer issuer,
-        PersonName profile,
+        PersonName? profile,
         IEnumerable<byte[]> personCertificates)
     {
         ArgumentNullException.ThrowIfNull(issuer);
