@@ -62,7 +62,7 @@ public class PdfStampAndEnrollmentTests
     [InlineData("token_limit_reached", "not json", TokenEnrollmentFailure.LimitReached, null, null, null)]
     public void Refusals_are_typed(string code, string? body, TokenEnrollmentFailure failure, int? limit, string? org, bool? personal)
     {
-        var e = TokenEnrollmentException.Refusal(code, body)!;
+        var e = TokenEnrollmentException.Refusal(code, body!)!;
         Assert.Equal((failure, limit, org, personal, true), (e.Failure, e.Limit, e.Organization, e.Personal, e.IsRefusal));
     }
 

@@ -73,7 +73,7 @@ public class TokenCertificateTests
     {
         // Byte-equal issuer name and the right algorithm, but another key: the signature check refuses it.
         using var key = RSA.Create(2048);
-        using var pinned = new X509Certificate2(TokenRevocation.IssuingCaDer);
+        using var pinned = X509CertificateLoader.LoadCertificate(TokenRevocation.IssuingCaDer);
         var builder = new CertificateRevocationListBuilder();
         builder.AddEntry([0x12, 0x34]);
         var crl = builder.Build(pinned.SubjectName, X509SignatureGenerator.CreateForRSA(key, RSASignaturePadding.Pkcs1), 1,
