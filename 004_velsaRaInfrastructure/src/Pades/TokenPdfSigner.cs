@@ -52,23 +52,22 @@ public sealed class TokenPdfSigner : ITokenPdfSigner
             certDer,
             PdfSigning.PageFileName(request.FileName),
             ownerName,
-            OnBehalfReason: onBehalf ? PdfSigning.OnBehalfReason(request.OrgName!.Trim()) : null,
-            OnBehalfClaimedRole: onBehalf ? request.ClaimedRole : null,
-            SignerSubjectDn: true,
+            Reason: onBehalf ? PdfSigning.OnBehalfReason(request.OrgName!.Trim()) : null,
+            ClaimedRole: onBehalf ? request.ClaimedRole : null,
             Lang: request.Lang,
-            VerifyPage: request.VerifyPageFirst ? "first" : null),
+            VerifyPagePosition: request.VerifyPageFirst ? "first" : null),
             request.Stamp);
         if (prepared.IsFailure)
         {
             return Failed("prepare", prepared.Error);
         }
 
-        // Only the locally prepared dtbs goes to the chip; the algorithm follows the certificate's
-        // key type, EC when the certificate carries an ECDSA public key, RSA PKCS#1 otherwise.
+        // Only the locally prepared dtbs goes to the chip. It is already a SHA-256 digest, so EC
+        // keys sign it as pre-hashed and RSA keys wrap it in PKCS#1 v1.5.
         var raw = await session.SignAsync(
             keyId,
             prepared.Value.Dtbs,
-            isEc ? SigningAlg.EcdsaP384Sha256Raw : SigningAlg.RsaPkcs1Sha256,
+            isEc ? SigningAlg.PreHashed : SigningAlg.RsaPkcs1Sha256,
             ct).ConfigureAwait(false);
         if (raw.IsFailure)
         {

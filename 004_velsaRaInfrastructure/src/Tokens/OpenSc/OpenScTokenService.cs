@@ -170,7 +170,7 @@ public sealed class OpenScTokenService : IEidTokenService
 
             try
             {
-                using var channel = PcscCardChannel.Open(readerName, readWrite: false);
+                using var channel = PcscCardChannel.Open(readerName, resetOnClose: false);
                 var counters = new Epass2003Driver(channel).Retries();
                 retries[token.Serial] = new EidPinRetries(counters.pin, counters.puk);
             }
@@ -497,7 +497,7 @@ public sealed class OpenScTokenService : IEidTokenService
             var readerName = snap.NativeReader(token)
                 ?? throw new EidTokenException(Err.NativeReaderMissing);
 
-            using var channel = PcscCardChannel.Open(readerName, readWrite: true);
+            using var channel = PcscCardChannel.Open(readerName, resetOnClose: true);
             new Epass2003Driver(channel).UnblockUserPin(puk, newPin);
             _logger.LogInformation("PIN unblocked with PUK");
             return true;

@@ -8,7 +8,7 @@ namespace velsaRa.Infrastructure.Tokens.OpenSc;
 /// and the exchange runs in a transaction so no other process touches the card mid-APDU; the
 /// protocol the reader negotiated is carried through unchanged.
 /// </summary>
-internal sealed class PcscCardChannel : ICardChannel
+internal sealed class PcscCardChannel : ICardChannel, IDisposable
 {
     private const uint ScopeUser = 0;
     private const uint ShareShared = 2;
