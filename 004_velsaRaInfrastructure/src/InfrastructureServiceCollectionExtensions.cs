@@ -20,7 +20,7 @@ public static partial class InfrastructureServiceCollectionExtensions
     public static IServiceCollection AddInfrastructure(this IServiceCollection services, IConfiguration configuration)
     {
         ArgumentNullException.ThrowIfNull(configuration);
-        services.AddOptions<TokenOptions>().Bind(configuration.GetSection(nameof(TokenOptions)));
+        services.AddOptions<TokenOptions>().Bind(configuration.GetSection(TokenOptions.SectionName));
 
         services.AddSingleton<IClock, SystemClock>();
         services.AddSingleton<ISignedPdfStore, DownloadsPdfStore>();

@@ -176,9 +176,9 @@ public sealed class PortalTokenEnrollmentService : ITokenEnrollmentService
                 if (cert.IsIssued) return;
 
                 // The failure code is passed as non-null here. When it is not a known refusal, a
-                // generic Refusal still carries the raw code.
+                // generic Refused still carries the raw code.
                 throw TokenEnrollmentException.Refusal(cert.FailureCode!)
-                    ?? new TokenEnrollmentException(TokenEnrollmentFailure.Refusal, cert.FailureCode);
+                    ?? new TokenEnrollmentException(TokenEnrollmentFailure.Refused, cert.FailureCode);
             }
             catch (PortalException ex) when (ex.IsTransient)
             {

@@ -111,14 +111,14 @@ public sealed class DemoToken : IDisposable
         lock (_gate)
         {
             if (_pukRetries == 0)
-                throw new EidTokenException(EidTokenError.PrivateKeyLocked);
+                throw new EidTokenException(EidTokenError.PukBlocked);
             if (!string.Equals(puk, _puk, StringComparison.Ordinal))
             {
                 _pukRetries--;
-                // Reaching zero reports PrivateKeyLocked, the same error later calls get from the
+                // Reaching zero reports PukBlocked, the same error later calls get from the
                 // check above.
                 throw _pukRetries == 0
-                    ? new EidTokenException(EidTokenError.PrivateKeyLocked)
+                    ? new EidTokenException(EidTokenError.PukBlocked)
                     : new EidTokenException(EidTokenError.PukIncorrect, null, null, null, null, null, _pukRetries);
             }
             // The PUK counter is reset along with the PIN counter, so a success clears earlier PUK
@@ -178,7 +178,7 @@ public sealed class DemoToken : IDisposable
                 if (_keys.TryGetValue(Hex(set.Id(role)), out var key)
                     && EcP256.PublicPoint(cert) is { } point && point.AsSpan().SequenceEqual(Point(key)))
                     continue;
-                throw new EidTokenException(EidTokenError.CertificateInvalid);
+                throw new EidTokenException(EidTokenError.CertificateKeyMismatch);
             }
             // Certificates are stored only after both pass the point check, so a mismatch leaves
             // the token's certificates and organizations as they were.
@@ -273,13 +273,13 @@ public sealed class DemoToken : IDisposable
     {
         // Checked before comparing, so a locked card rejects even the right PIN until Unblock.
         if (_pinRetries == 0)
-            throw new EidTokenException(EidTokenError.TokenLocked);
+            throw new EidTokenException(EidTokenError.PinLocked);
         if (!string.Equals(entered, _pin, StringComparison.Ordinal))
         {
             _pinRetries--;
             // The counter is lowered before the throw, so the failing attempt itself counts; with
-            // one retry left, a wrong PIN throws TokenLocked rather than PinIncorrect.
-            throw new EidTokenException(_pinRetries == 0 ? EidTokenError.TokenLocked : EidTokenError.PinIncorrect,
+            // one retry left, a wrong PIN throws PinLocked rather than PinIncorrect.
+            throw new EidTokenException(_pinRetries == 0 ? EidTokenError.PinLocked : EidTokenError.PinIncorrect,
                 null, null, null, null, null, _pinRetries);
         }
         // A correct PIN restores the full count, so failures only lock the card when they come in

@@ -371,9 +371,9 @@ public sealed class OpenScTokenService : IEidTokenService
         }
         catch (EidTokenException ex)
         {
-            // ProvisioningError carries the helper's exit code; any other EidTokenException is
+            // ToolFailed carries the helper's exit code; any other EidTokenException is
             // taken as the helper missing.
-            var reason = ex.Error == Err.ProvisioningError
+            var reason = ex.Error == Err.ToolFailed
                 ? $"exit {ex.ExitCode}"
                 : "helper missing";
             _logger.LogWarning("Token label not written ({Reason}); certificates kept", reason);
@@ -393,7 +393,7 @@ public sealed class OpenScTokenService : IEidTokenService
             var point = EcP256.PublicPoint(der);
             if (point is null || !point.AsSpan().SequenceEqual(EcPoint(s, keys.Id(role))))
             {
-                throw new EidTokenException(Err.CsrMismatch);
+                throw new EidTokenException(Err.CertificateKeyMismatch);
             }
         }
 
@@ -507,7 +507,7 @@ public sealed class OpenScTokenService : IEidTokenService
     {
         if (!IsAvailable)
         {
-            throw new EidTokenException(Err.ModuleMissing);
+            throw new EidTokenException(Err.NotBundled);
         }
 
         // The gate serialises all PKCS#11 and card work across callers; cancellation applies only
@@ -536,7 +536,7 @@ public sealed class OpenScTokenService : IEidTokenService
     }
 
     /// <summary>
-    /// PIN errors get their own codes; everything else becomes ProtocolFailure with the method and
+    /// PIN errors get their own codes; everything else becomes Pkcs11 with the method and
     /// return value.
     /// </summary>
     private static EidTokenException Map(Pkcs11Exception ex)
@@ -545,7 +545,7 @@ public sealed class OpenScTokenService : IEidTokenService
             CKR.CKR_PIN_INCORRECT => new EidTokenException(Err.PinIncorrect, rv: (ulong)ex.RV, innerException: ex),
             CKR.CKR_PIN_LOCKED => new EidTokenException(Err.PinLocked, rv: (ulong)ex.RV, innerException: ex),
             CKR.CKR_PIN_LEN_RANGE => new EidTokenException(Err.PinLengthInvalid, rv: (ulong)ex.RV, innerException: ex),
-            _ => new EidTokenException(Err.ProtocolFailure, $"{ex.Method}: {ex.RV}", (ulong)ex.RV, innerException: ex)
+            _ => new EidTokenException(Err.Pkcs11, $"{ex.Method}: {ex.RV}", (ulong)ex.RV, innerException: ex)
         };
 
     private IPkcs11Library Load(bool provisioning)
@@ -667,10 +667,10 @@ public sealed class OpenScTokenService : IEidTokenService
         var key = s.FindAllObjects(
             [s.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_PUBLIC_KEY),
              s.Factories.ObjectAttributeFactory.Create(CKA.CKA_ID, keyId)]).FirstOrDefault()
-            ?? throw new EidTokenException(Err.ProtocolFailure, "public key not found");
+            ?? throw new EidTokenException(Err.Pkcs11, "public key not found");
         var point = s.GetAttributeValue(key, [CKA.CKA_EC_POINT])[0];
         return point.CannotBeRead
-            ? throw new EidTokenException(Err.ProtocolFailure, "EC point not readable")
+            ? throw new EidTokenException(Err.Pkcs11, "EC point not readable")
             : EcP256.UnwrapEcPoint(point.GetValueAsByteArray() ?? Array.Empty<byte>());
     }
 
@@ -679,7 +679,7 @@ public sealed class OpenScTokenService : IEidTokenService
         var key = s.FindAllObjects(
             [s.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY),
              s.Factories.ObjectAttributeFactory.Create(CKA.CKA_ID, keyId)]).FirstOrDefault()
-            ?? throw new EidTokenException(Err.ProtocolFailure, "private key not found");
+            ?? throw new EidTokenException(Err.Pkcs11, "private key not found");
         // A key flagged CKA_ALWAYS_AUTHENTICATE needs a context-specific login with the PIN before
         // each signature; an unreadable attribute counts as false.
         var alwaysAuthenticate = s

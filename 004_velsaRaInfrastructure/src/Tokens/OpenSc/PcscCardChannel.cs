@@ -142,14 +142,14 @@ internal sealed class PcscCardChannel : ICardChannel, IDisposable
     }
 
     /// <summary>
-    /// These codes are reported as TokenNotPresent; every other code is reported as a Backend
+    /// These codes are reported as TokenNotFound; every other code is reported as a Card
     /// error.
     /// </summary>
     private static EidTokenException Failure(string call, int rc) => (uint)rc switch
     {
         0x80100009 or 0x8010000C or 0x80100017 or 0x8010002E or 0x80100069 =>
-            new EidTokenException(EidTokenError.TokenNotPresent, $"{call}: 0x{rc:X8}"),
-        _ => new EidTokenException(EidTokenError.Backend, $"{call}: 0x{rc:X8}"),
+            new EidTokenException(EidTokenError.TokenNotFound, $"{call}: 0x{rc:X8}"),
+        _ => new EidTokenException(EidTokenError.Card, $"{call}: 0x{rc:X8}"),
     };
 
     // SCARD_IO_REQUEST.

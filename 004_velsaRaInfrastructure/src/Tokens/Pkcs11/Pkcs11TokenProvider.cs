@@ -56,7 +56,7 @@ public sealed class Pkcs11TokenProvider : ICryptoTokenProvider, IDisposable
     public static IEnumerable<string> ResolveAllModulePaths(TokenOptions options)
     {
         ArgumentNullException.ThrowIfNull(options);
-        foreach (var path in options.Pkcs11Modules.Where(p => !string.IsNullOrWhiteSpace(p)))
+        foreach (var path in options.ModulePaths.Where(p => !string.IsNullOrWhiteSpace(p)))
         {
             yield return Environment.ExpandEnvironmentVariables(path.Trim());
         }
