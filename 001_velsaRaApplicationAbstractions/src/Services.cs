@@ -1,6 +1,7 @@
 namespace velsaRa.Application.Abstractions;
 
 using velsaRa.Domain.Auth;
+using velsaRa.Domain.Guardian;
 using velsaRa.Domain.Org;
 using velsaRa.Domain.Pades;
 using velsaRa.Domain.Primitives;
@@ -77,9 +78,37 @@ public interface IOrgService
 /// <summary>Sign-in and sign-out of the citizen with the portal.</summary>
 public interface ICitizenAuthService
 {
+    /// <summary>Starts a sign-in with the national ID; the portal asks the person's phone to approve it.</summary>
+    Task<Result<SignInChallenge>> StartAsync(string nationalId, CancellationToken ct = default);
+
+    /// <summary>One status check: null while the approval is pending; the session (now current) once approved.</summary>
+    Task<Result<WebSession?>> PollAsync(string sessionId, CancellationToken ct = default);
+
+    /// <summary>Polls until the sign-in is approved (the session becomes current), refused or expired.</summary>
+    Task<Result<WebSession>> WaitAsync(string sessionId, CancellationToken ct = default);
+
     /// <summary>Ends the portal session and drops the local one.</summary>
     Task LogoutAsync(CancellationToken ct = default);
 }
+
+/// <summary>A started sign-in: the id to poll and the 5-digit code both screens show.</summary>
+public sealed record SignInChallenge(string SessionId, string Code, DateTimeOffset? ExpiresAt);
+
+/// <summary>The children the signed-in guardian is responsible for.</summary>
+public interface IGuardianService
+{
+    Task<Result<IReadOnlyList<GuardianChild>>> ListChildrenAsync(CancellationToken ct = default);
+}
+
+/// <summary>What the dashboard shows from the portal: sign-ins and the devices signed in.</summary>
+public interface IDashboardService
+{
+    Task<Result<DashboardSummary>> GetAsync(CancellationToken ct = default);
+}
+
+public sealed record DashboardSummary(DateTimeOffset? LastLoginAt, int LoginCount, IReadOnlyList<DashboardDevice> Devices);
+
+public sealed record DashboardDevice(string Platform, string Status, DateTimeOffset CreatedAt);
 
 /// <summary>The signed-in person's profile as the portal gives it.</summary>
 public sealed record UserProfile(
