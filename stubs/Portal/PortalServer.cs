@@ -59,12 +59,16 @@ public sealed class PortalServer : IAsyncDisposable
     private static string? Str(JsonElement body, string name) =>
         body.ValueKind == JsonValueKind.Object && body.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
 
+    private static string? Token(HttpContext c) =>
+        c.Request.Cookies.TryGetValue(PortalState.CookieName, out var t) ? t
+        : c.Request.Headers.Authorization.ToString() is { } a && a.StartsWith("Bearer ", StringComparison.Ordinal) ? a[7..] : null;
+
     private static string Iso(DateTimeOffset t) => t.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
 
     private static void Map(WebApplication app, PortalState s)
     {
-        // Every session route answers 401 without a live session cookie.
-        bool SignedIn(HttpContext c) => c.Request.Cookies.TryGetValue(PortalState.CookieName, out var t) && s.Sessions.ContainsKey(t);
+        // Every session route answers 401 without a live session (cookie, or the same token as Bearer).
+        bool SignedIn(HttpContext c) => Token(c) is { } t && s.Sessions.ContainsKey(t);
 
         // --- sign-in (phone-approval pattern) -------------------------------------------------
         app.MapPost("/api/v1/desktop/auth/start", (JsonElement body) =>
@@ -107,7 +111,7 @@ public sealed class PortalServer : IAsyncDisposable
 
         app.MapPost("/api/v1/desktop/auth/logout", (HttpContext c) =>
         {
-            if (c.Request.Cookies.TryGetValue(PortalState.CookieName, out var t))
+            if (Token(c) is { } t)
                 lock (s.Gate)
                     if (s.Sessions.Remove(t, out var deviceId) && s.Devices.Find(d => d.Id == deviceId) is { } d)
                         d.Status = "LOGGED_OUT";
