@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using velsaRa.Domain.KidAccount;
 
 namespace velsaRa.Presentation.ViewModels.Pages
 {

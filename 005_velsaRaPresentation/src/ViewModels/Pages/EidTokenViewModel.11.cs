@@ -16,7 +16,14 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
     public bool IsRunning => Kind == 1;
   }
 
-  private enum Load { Idle, Loading, Loaded, Failed }
+  private enum Load { NotStarted, Loading, Loaded, Failed }
+
+  /// <summary>The finished kinds of <see cref="ActionState"/> the sheets show a result for.</summary>
+  private static class OpState
+  {
+    public const int OutcomeOk = 2;
+    public const int OutcomeError = 3;
+  }
 
   private byte[]? CaCertificateBytes(string type)
   {

@@ -49,6 +49,25 @@ namespace velsaRa.Presentation.ViewModels.Pages
         [ObservableProperty] private string _initPuk = string.Empty;
         [ObservableProperty] private string _initPukConfirm = string.Empty;
 
+        /// <summary>
+        /// Every input or picker change re-renders, so validation messages and button states follow
+        /// each keystroke rather than waiting for a submit.
+        /// </summary>
+        partial void OnIssuePinChanged(string value) => Render();
+        partial void OnTestPinChanged(string value) => Render();
+        partial void OnOldPinChanged(string value) => Render();
+        partial void OnNewPinChanged(string value) => Render();
+        partial void OnNewPinConfirmChanged(string value) => Render();
+        partial void OnUnblockPukChanged(string value) => Render();
+        partial void OnUnblockPinChanged(string value) => Render();
+        partial void OnUnblockPinConfirmChanged(string value) => Render();
+        partial void OnInitPinChanged(string value) => Render();
+        partial void OnInitPinConfirmChanged(string value) => Render();
+        partial void OnInitPukChanged(string value) => Render();
+        partial void OnInitPukConfirmChanged(string value) => Render();
+        partial void OnSelectedIssueOrgChanged(TokenOrgOption? value) => Render();
+        partial void OnSelectedFormatOrgChanged(TokenOrgOption? value) => Render();
+
         public ObservableCollection<TokenCardRow> Cards { get; } = new();
         public ObservableCollection<TokenCardRow> ForeignCards { get; } = new();
         public ObservableCollection<TokenCertRow> CertRows { get; } = new();

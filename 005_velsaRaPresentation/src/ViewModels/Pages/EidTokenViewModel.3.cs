@@ -94,9 +94,9 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         TokenIssueScope.Resolve(
             hasCertificates: CertificatesOf(token.Serial).Count > 0,
             issuer: IssuerOf(token.Serial),
-            represented: _orgsLoad == Load.Loaded ? _representable.Select(o => o.Etsi).ToHashSet(StringComparer.Ordinal) : null,
-            orgFailed: _orgsLoad == Load.Failed,
-            orgLoading: _certsLoad == Load.Loading);
+            representable: _orgsLoad == Load.Loaded ? _representable.Select(o => o.Etsi).ToHashSet(StringComparer.Ordinal) : null,
+            orgListFailed: _orgsLoad == Load.Failed,
+            caListPending: _certsLoad == Load.Loading);
 
     private TokenOrganization? Picked(TokenOrgOption? option) =>
         option?.Etsi is { } etsi ? _representable.FirstOrDefault(o => o.Etsi == etsi) : null;
@@ -148,7 +148,8 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         return Picked(SelectedFormatOrg) is { } organization ? TokenIssuer.For(organization) : TokenIssuer.Personal;
     }
 
-    private List<byte[]> ProfileCertificates() => [kv("SIGN"), kv("AUTH")];
+    private List<byte[]> ProfileCertificates() =>
+        new[] { CaCertificateBytes("SIGN"), CaCertificateBytes("AUTH") }.OfType<byte[]>().ToList();
 
     private PersonName? Profile => _sessions.Current is { } session
         ? PersonName.FromPortalPollName(session.FullName)

@@ -194,14 +194,14 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             ActionState outcome;
             try
             {
-                var message = await _tokens.InitializeAsync(
-                    label, pin, puk, org, serial, reader).ConfigureAwait(false);
+                await _tokens.InitializeAsync(serial, reader, label, pin, puk).ConfigureAwait(false);
                 // These run on the background thread and only after a successful initialize; a
                 // failure keeps the form open with its entries.
                 _showInitForm = false;
                 ClearInit();
-                // The message returned by InitializeAsync is used as a localization key.
-                outcome = ActionState.Done(TokenMessages.T(_l10n, message));
+                // The certificate sheet later preselects the organisation this token was formatted for.
+                _formatChoice = serial is null ? null : (serial, org);
+                outcome = ActionState.Done(TokenMessages.T(_l10n, "initDone"));
             }
             catch (Exception ex) when (ex is not OutOfMemoryException)
             {

@@ -3,7 +3,6 @@ namespace velsaRa.Presentation.ViewModels.Pages;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using velsaRa.Application.Services;
 using velsaRa.Domain.Tokens.Eid;
 using velsaRa.Presentation.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -117,20 +116,20 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
                 _ => (TokenMessages.T(l, "statusValid"), "OK"),
             };
             pairRows.Add(new TokenCertRow(
-                RoleKey: roleKey,
+                Role: roleKey,
                 Title: TokenMessages.T(l, role == EidKeyRole.Authentication ? "roleAuth" : "roleSign"),
                 Glyph: role == EidKeyRole.Authentication ? "\uE8D7" : "\uE70F",
-                Validity: validity,
+                Dates: validity,
                 Serial: cert?.SerialHex ?? string.Empty,
-                Status: badge,
-                StatusTone: tone,
-                IsExpanded: _expandedRoles.Contains(roleKey),
-                HasCertificate: cert is not null,
+                PillText: badge,
+                PillVariant: tone,
+                Expanded: _expandedRoles.Contains(roleKey),
+                HasCert: cert is not null,
                 Holder: cert is null ? string.Empty : HolderText(cert),
-                Key: key is null ? TokenMessages.T(l, "noKey") : KeyText(key),
-                KeyId: idHex,
-                Subject: cert?.Subject ?? string.Empty,
-                Issuer: cert?.IssuerDn ?? string.Empty));
+                KeyText: key is null ? TokenMessages.T(l, "noKey") : KeyText(key),
+                ObjectId: idHex,
+                SubjectDn: cert?.Subject ?? string.Empty,
+                IssuerDn: cert?.IssuerDn ?? string.Empty));
         }
         Replace(CertRows, pairRows);
 
@@ -308,7 +307,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         // the previous text stays, hidden behind ShowIssued.
         if (ShowIssued && state.Issuer is TokenIssuer done)
         {
-            IssuedText = IssueText(done, supersede: true);
+            IssuedText = IssueText(done, done: true);
             IssuedOrgText = done.Organization?.Name ?? TokenMessages.T(l, "personalIssuer");
         }
 
@@ -329,7 +328,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
 
         ShowApprove = onCertificateSheet && state.IsBusy && state.Kind == IssueStateKind.Approve;
         ApproveOnPhoneText = TokenMessages.T(l, "approveOnPhone");
-        ApproveIssueText = IssueText(_issuingFor, supersede: false);
+        ApproveIssueText = IssueText(_issuingFor, done: false);
         CodeLabel = TokenMessages.T(l, "codeLabel");
         VerificationCode = state.Code ?? string.Empty;
         CodeMatchHint = TokenMessages.T(l, "codeMatchHint");

@@ -10,7 +10,6 @@ using velsaRa.Domain.Tokens.Eid;
 using velsaRa.Presentation.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using QRCoder;
 
 namespace velsaRa.Presentation.ViewModels.Pages;
 
@@ -55,6 +54,37 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         WillRevokeLines = string.Join("\n", revokeRows);
         WillIssueIssuer = IssuerName(RequestedIssuer(token) ?? TokenIssuer.Personal);
         WillIssueLines = TokenMessages.T(l, "roleAuth") + "\n" + TokenMessages.T(l, "roleSign");
+    }
+
+    /// <summary>
+    /// The open sheet: its flags and title, and a notice in place of the sheet when the token or
+    /// blank reader it was opened for has left the snapshot.
+    /// </summary>
+    private void RenderSheet()
+    {
+        var token = SheetToken;
+        bool open = _sheet != TokenSheet.None;
+        bool gone = open && token is null && SheetBlankReader is null;
+        IsSheetOpen = open;
+        ShowTokenGone = gone;
+        TokenGoneText = TokenMessages.T(_l10n, "tokenGone");
+        IsCertificateSheet = _sheet == TokenSheet.Certificate && !gone;
+        IsTestSheet = _sheet == TokenSheet.Test && !gone;
+        IsPinSheet = _sheet == TokenSheet.Pin && !gone;
+        IsFormatSheet = _sheet == TokenSheet.Format && !gone;
+        // The title is the label of the action that opened the sheet.
+        SheetTitle = _sheet switch
+        {
+            TokenSheet.Certificate => CertActionLabel,
+            TokenSheet.Test => TestActionLabel,
+            TokenSheet.Pin => PinActionLabel,
+            TokenSheet.Format => FormatActionLabel,
+            _ => string.Empty,
+        };
+        RenderCertificateSheet(token);
+        RenderTestSheet(token);
+        RenderPinSheet(token);
+        RenderFormatSheet(token, gone);
     }
 
     private void RenderTestSheet(EidTokenInfo? token)

@@ -5,10 +5,8 @@ using CommunityToolkit.Mvvm.Input;
 using velsaRa.Application.Abstractions;
 using velsaRa.Domain;
 using velsaRa.Domain.Tokens;
-using velsaRa.Domain.Tokens.Ca;
 using velsaRa.Domain.Tokens.Eid;
 using velsaRa.Presentation.Services;
-using velsaRa.Presentation.ViewModels.Dialogs;
 
 namespace velsaRa.Presentation.ViewModels.Pages;
 
@@ -67,10 +65,10 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
     private bool _revokeChecked;
 
     /// <summary>
-    /// This holds the chosen format target as an alias and did pair, and is null while nothing has
-    /// been picked.
+    /// This holds the token last formatted and the organisation it was formatted for, and is null
+    /// until a format succeeds.
     /// </summary>
-    private (string Alias, string Did)? _formatChoice;
+    private (string Serial, string? Etsi)? _formatChoice;
 
     private bool _renewRequested;
 
