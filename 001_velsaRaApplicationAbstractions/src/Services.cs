@@ -13,6 +13,8 @@ public interface IWebSessionStore
 {
     WebSession? Current { get; }
     event EventHandler<WebSession?> Changed;
+    /// <summary>Makes the session current (an approved sign-in, or the demo entry's demo session).</summary>
+    void Set(WebSession session);
     /// <summary>Drops the session (the portal no longer accepts it), in memory and in storage.</summary>
     Task ExpireAsync(CancellationToken ct = default);
 }

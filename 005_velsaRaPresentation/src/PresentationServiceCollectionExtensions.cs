@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using velsaRa.Presentation.ViewModels;
 using velsaRa.Presentation.ViewModels.Pages;
 
 namespace velsaRa.Presentation;
@@ -16,6 +17,8 @@ public static class PresentationServiceCollectionExtensions
         services.AddTransient<EidTokenViewModel>();
         services.AddTransient<TokensViewModel>();
         services.AddTransient<StampPlacementViewModel>();
+        services.AddSingleton<ShellViewModel>();
+        services.AddTransient<LoginViewModel>();
         return services;
     }
 }
