@@ -68,7 +68,7 @@ public sealed class TokenIssuanceFlow
     /// the operator agrees; without it (<see langword="null"/>), issuance goes on.
     /// </summary>
     public async Task<IssueState> StartAsync(
-        string serial, string pin, TokenIssuer requested, string label, PersonName profile,
+        string serial, string pin, TokenIssuer requested, string label, PersonName? profile,
         IReadOnlyList<byte[]> profileCertificates,
         Func<string, string?> orgName, Action<IssueState> progress, CancellationToken ct,
         Func<IReadOnlyList<string>, CancellationToken, Task<bool>>? confirmSupersede = null)
@@ -165,7 +165,7 @@ public sealed class TokenIssuanceFlow
     /// </summary>
     public async Task<IssueState> ResumeWriteAsync(
         TokenPendingIssuance pending, string serial, string pin,
-        PersonName profile, IReadOnlyList<byte[]> profileCertificates, Func<string, string?> orgName,
+        PersonName? profile, IReadOnlyList<byte[]> profileCertificates, Func<string, string?> orgName,
         Action<IssueState> progress)
     {
         ArgumentNullException.ThrowIfNull(pending);
@@ -196,7 +196,7 @@ public sealed class TokenIssuanceFlow
 
     private async Task<IssueState> WriteIssuedAsync(
         TokenPendingIssuance pending, string serial, string pin,
-        PersonName profile, IReadOnlyList<byte[]> profileCertificates, CancellationToken ct)
+        PersonName? profile, IReadOnlyList<byte[]> profileCertificates, CancellationToken ct)
     {
         var result = await _portal.ResultAsync(pending.SessionId, ct).ConfigureAwait(false);
         var org = result.Organization;

@@ -119,16 +119,16 @@ namespace velsaRa.Presentation.Services
                 case EidTokenException te4:
                     string text4 = te4.Error switch
                     {
-                        EidTokenError.KeyMismatch => l10n.T("errKeyMismatch"),
-                        EidTokenError.PINIncorrect => l10n.T("errPINIncorrect"),
-                        EidTokenError.PINLocked => l10n.T("errPINLocked"),
-                        EidTokenError.SingleTokenExpected => l10n.T("errFormatSingle"),
-                        EidTokenError.MultipleTokensFound => l10n.T("multipleTokens"),
-                        EidTokenError.TokenNotBundled => l10n.T("notBundled"),
+                        EidTokenError.CertificateKeyMismatch => l10n.T("errKeyMismatch"),
+                        EidTokenError.PinIncorrect => l10n.T("errPINIncorrect"),
+                        EidTokenError.PinLocked => l10n.T("errPINLocked"),
+                        EidTokenError.FormatNeedsSingleToken => l10n.T("errFormatSingle"),
+                        EidTokenError.MultipleTokens => l10n.T("multipleTokens"),
+                        EidTokenError.NotBundled => l10n.T("notBundled"),
                         EidTokenError.TokenNotFound => l10n.T("tokenGone"),
-                        EidTokenError.PINUnblockIncorrect => l10n.T("errPUKIncorrect") + (te4.TriesLeft.HasValue ? " (" + te4.TriesLeft.GetValueOrDefault().ToString(CultureInfo.CurrentCulture) + ")" : string.Empty),
-                        EidTokenError.PINUnblockLocked => l10n.T("errPUKBlocked") + " " + l10n.T("pukLockedHelp"),
-                        EidTokenError.TokenNotSingle => l10n.T("errSingleToken"),
+                        EidTokenError.PukIncorrect => l10n.T("errPUKIncorrect") + (te4.TriesLeft.HasValue ? " (" + te4.TriesLeft.GetValueOrDefault().ToString(CultureInfo.CurrentCulture) + ")" : string.Empty),
+                        EidTokenError.PukBlocked => l10n.T("errPUKBlocked") + " " + l10n.T("pukLockedHelp"),
+                        EidTokenError.SingleReaderRequired => l10n.T("errSingleToken"),
                         _ => l10n.T("errTokenOperation") + " (" + (te4.ReturnValue.HasValue ? "CKR=0x" + te4.ReturnValue.GetValueOrDefault().ToString("X8", CultureInfo.InvariantCulture) : te4.Error.ToString()) + ")",
                     };
                     return text4;

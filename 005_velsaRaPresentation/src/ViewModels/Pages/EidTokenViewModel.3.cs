@@ -106,9 +106,9 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         TokenIssueScope scope = IssueScope(token);
         return scope.Kind switch
         {
-            TokenIssueScopeKind.Ordinary => Picked(SelectedIssueOrg) is { } organization
+            TokenIssueScopeKind.Choose => Picked(SelectedIssueOrg) is { } organization
                 ? TokenIssuer.For(organization) : TokenIssuer.Personal,
-            TokenIssueScopeKind.OrganizationOnly => scope.Issuer,
+            TokenIssueScopeKind.Locked => scope.Issuer,
             _ => null,
         };
     }
@@ -120,13 +120,13 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             return TokenMessages.T(_l10n, "reasonPINLocked");
         switch (IssueScope(token).Kind)
         {
-            case TokenIssueScopeKind.OrgListLoading: return TokenMessages.T(_l10n, "reasonOrgLoading");
-            case TokenIssueScopeKind.OrgListFailed: return TokenMessages.T(_l10n, "reasonOrgFailed");
+            case TokenIssueScopeKind.Waiting or TokenIssueScopeKind.Pending: return TokenMessages.T(_l10n, "reasonOrgLoading");
+            case TokenIssueScopeKind.ListFailed: return TokenMessages.T(_l10n, "reasonOrgFailed");
             case TokenIssueScopeKind.OrgNotRepresented: return TokenMessages.T(_l10n, "reasonOrgNotRepresented");
-            case TokenIssueScopeKind.RegistrationUnknown: return TokenMessages.T(_l10n, "reasonScopeUnknown");
+            case TokenIssueScopeKind.Personnel: return TokenMessages.T(_l10n, "reasonScopeUnknown");
             // In the ordinary scope issuance still waits for the organisation list, because the
             // user may pick an organisation from it.
-            case TokenIssueScopeKind.Ordinary when _orgsLoad == Load.Loading:
+            case TokenIssueScopeKind.Choose when _orgsLoad == Load.Loading:
                 return TokenMessages.T(_l10n, "reasonOrgLoading");
         }
 

@@ -284,7 +284,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
                 // known.
                 string headline = issuer != null
                     ? issuer.Organization?.Name ?? TokenMessages.T(l, "personalToken")
-                    : TokenMessages.T(l, state.Kind == EidCertStateKind.NoCertificate
+                    : TokenMessages.T(l, state.Kind == EidCertStateKind.None
                         ? "statusNoCert" : "issuerUnknown");
                 var parts = new List<string>();
                 if (issuer?.Organization != null)
@@ -341,7 +341,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             EidCertStateKind.Valid => (TokenMessages.T(_l10n, "statusValid"), "OK"),
             EidCertStateKind.Revoked => (TokenMessages.T(_l10n, "statusRevoked"), "Bad"),
             EidCertStateKind.Expired => (TokenMessages.T(_l10n, "statusExpired"), "Bad"),
-            EidCertStateKind.NoCertificate => (TokenMessages.T(_l10n, "statusNoCert"), "Idle"),
+            EidCertStateKind.None => (TokenMessages.T(_l10n, "statusNoCert"), "Idle"),
             _ => (TokenMessages.T(_l10n, "statusUnknown"), "Idle"),
         };
 }

@@ -100,7 +100,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             used.Add(idHex);
             EidTokenCertificate? cert = certificates.FirstOrDefault(c => c.KeyIdHex == idHex);
             EidTokenObject? key = keys.FirstOrDefault(k => k.IdHex == idHex);
-            string roleKey = role == EidKeyRole.Authentication ? "auth" : "sign";
+            string roleKey = role == EidKeyRole.Auth ? "auth" : "sign";
 
             // With a certificate, each missing bound shows as a dash. Without one, the text says
             // "no key" only when the key is missing too. A lone key shows just a dash, because the
@@ -117,8 +117,8 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             };
             pairRows.Add(new TokenCertRow(
                 Role: roleKey,
-                Title: TokenMessages.T(l, role == EidKeyRole.Authentication ? "roleAuth" : "roleSign"),
-                Glyph: role == EidKeyRole.Authentication ? "\uE8D7" : "\uE70F",
+                Title: TokenMessages.T(l, role == EidKeyRole.Auth ? "roleAuth" : "roleSign"),
+                Glyph: role == EidKeyRole.Auth ? "\uE8D7" : "\uE70F",
                 Dates: validity,
                 Serial: cert?.SerialHex ?? string.Empty,
                 PillText: badge,
@@ -400,7 +400,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             TokenIssueScope scope = IssueScope(token);
             switch (scope.Kind)
             {
-                case TokenIssueScopeKind.Organization:
+                case TokenIssueScopeKind.Choose:
                     ShowOrgLoading = _orgsLoad == Load.Loading;
                     // The picker shows only once loading has ended and there is at least one
                     // option. The change summary shows whenever loading is not in progress, even
@@ -413,14 +413,14 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
                     ScopeLockedValue = scope.Issuer.Organization?.Name ?? TokenMessages.T(l, "personalOption");
                     ShowChangeSummary = true;
                     break;
-                case TokenIssueScopeKind.Failed:
+                case TokenIssueScopeKind.ListFailed:
                     ScopeError = TokenMessages.T(l, "orgListFailed");
                     ShowScopeRefresh = true;
                     break;
-                case TokenIssueScopeKind.NotRepresented:
+                case TokenIssueScopeKind.OrgNotRepresented:
                     ScopeError = TokenMessages.F(l, "orgNotRepresented", scope.Organization.Name);
                     break;
-                case TokenIssueScopeKind.Unknown:
+                case TokenIssueScopeKind.Personnel:
                     ScopeError = TokenMessages.T(l, "scopeUnknown");
                     ShowScopeRefresh = true;
                     break;

@@ -12,7 +12,7 @@ namespace velsaRa.Presentation.ViewModels.Pages;
 /// Check a signed PDF: one verify call, then a verdict and signature cards. No logging, no temp files —
 /// the model subscribes to nothing that names a file.
 /// </summary>
-public class SignatureVerifyViewModel : ObservableObject, IDisposable
+public partial class SignatureVerifyViewModel : ObservableObject, IDisposable
 {
     private readonly ILocalizationService _l10n;
     private readonly IPdfSignatureVerifier _verifier;
@@ -156,7 +156,7 @@ public class SignatureVerifyViewModel : ObservableObject, IDisposable
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
-            Fail(VerifyError.UnreadableFile);
+            Fail(VerifyError.Unreadable);
             return;
         }
 
@@ -166,7 +166,7 @@ public class SignatureVerifyViewModel : ObservableObject, IDisposable
         if (pdf.Length != size)
         {
             // The file changed between the size check and the read — never verify bytes we did not size-check.
-            Fail(VerifyError.UnreadableFile);
+            Fail(VerifyError.Unreadable);
             return;
         }
 
@@ -193,15 +193,15 @@ public class SignatureVerifyViewModel : ObservableObject, IDisposable
             var ids = SignatureVerifyRules.RegistryDocIds(pdf);
             // Only the first registry id becomes the link; a null or empty list leaves RegistryUrl
             // empty, so HasRegistryLink is false.
-            RegistryUrl = ids != null && ids.Count > 0 ? "https://ca.registry.example/verify/" + ids[0] : string.Empty;
+            RegistryUrl = ids != null && ids.Count > 0 ? "https://ca.velsara.mn/verify/" + ids[0] : string.Empty;
             Phase = SignatureVerifyPhase.Done;
             Render();
         }
         else
         {
             // An outcome with neither a report nor an error still ends as Failed, shown as
-            // InternalError.
-            Fail(outcome.Error ?? VerifyError.InternalError);
+            // Unknown.
+            Fail(outcome.Error ?? VerifyError.Unknown);
         }
     }
 
@@ -330,7 +330,7 @@ public class SignatureVerifyViewModel : ObservableObject, IDisposable
 
     private string CertText(VerifyCertStatus c) => _l10n.GetString(c switch
     {
-        VerifyCertStatus.Valid => "SigVerify_Cert_Good",
+        VerifyCertStatus.Good => "SigVerify_Cert_Good",
         VerifyCertStatus.Revoked => "SigVerify_Cert_Revoked",
         VerifyCertStatus.RevokedAfterSigning => "SigVerify_Cert_RevokedAfter",
         VerifyCertStatus.Expired => "SigVerify_Cert_Expired",
@@ -341,7 +341,7 @@ public class SignatureVerifyViewModel : ObservableObject, IDisposable
 
     private static string CertVariant(VerifyCertStatus c) => c switch
     {
-        VerifyCertStatus.Valid or VerifyCertStatus.RevokedAfterSigning => "OK",
+        VerifyCertStatus.Good or VerifyCertStatus.RevokedAfterSigning => "OK",
         VerifyCertStatus.Unknown => "Warn",
         _ => "Bad",
     };

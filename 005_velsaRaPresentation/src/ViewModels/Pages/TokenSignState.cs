@@ -19,11 +19,11 @@ public static class TokenSignState
         DateTimeOffset now)
     {
         ArgumentNullException.ThrowIfNull(certs);
-        byte[]? id = EidKeyPolicy.KeyId(EidKeyRole.Signing, objects);
+        byte[]? id = EidKeyPolicy.KeyId(EidKeyRole.Sign, objects);
         var cert = id is null ? null : certs.FirstOrDefault(c => c.KeyId.AsSpan().SequenceEqual(id));
         if (cert is null)
         {
-            return EidCertStateKind.Missing;
+            return EidCertStateKind.None;
         }
 
         // Revocation is checked before validity, so a revoked certificate that has also expired
@@ -39,6 +39,6 @@ public static class TokenSignState
         }
 
         // Without known revocation status the certificate is reported as Unverified.
-        return revocationKnown ? EidCertStateKind.Good : EidCertStateKind.Unverified;
+        return revocationKnown ? EidCertStateKind.Valid : EidCertStateKind.Unknown;
     }
 }
