@@ -1,7 +1,8 @@
 // Stand-in for the maker's PAdES SDK (GeregeSystems.VelsaRa.Pades, not on NuGet): only the members
 // RealEidPades calls. It does not build a real PAdES signature: Prepare hands out a SHA-256 digest
 // of the PDF and appearance as the value to sign, CompleteAsync checks the signature against the
-// signer certificate and appends an incremental marker to the PDF.
+// signer certificate and appends an incremental marker (with the registry link when a verification
+// page is asked for) to the PDF.
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -71,7 +72,9 @@ public static class EidPades
         // Earlier stand-in revisions are found by their markers.
         var prior = Regex.Matches(Encoding.Latin1.GetString(s.Pdf), Regex.Escape(MarkerHead) + "([0-9a-f]{64})")
             .Select(m => m.Groups[1].Value).ToList();
-        byte[] pdf = [.. s.Pdf, .. Encoding.ASCII.GetBytes(MarkerHead + cmsSha + " doc=" + s.DocId + "\n%%EOF\n")];
+        // With a verification page, the registry link to the document stands in for the page.
+        var page = s.VerifyPage ? "\n% https://ca.velsara.mn/verify/" + s.DocId : "";
+        byte[] pdf = [.. s.Pdf, .. Encoding.ASCII.GetBytes(MarkerHead + cmsSha + page + "\n%%EOF\n")];
         var outSha = Hex(SHA256.HashData(pdf));
         return Task.FromResult(new Completed
         {
