@@ -23,7 +23,11 @@ public sealed class PortalFixture : IAsyncLifetime
 
     public async Task InitializeAsync() => Portal = await PortalServer.StartAsync();
 
-    public async Task DisposeAsync() => await Portal.DisposeAsync();
+    public async Task DisposeAsync()
+    {
+        await Portal.DisposeAsync();
+        if (Directory.Exists(SessionRoot)) Directory.Delete(SessionRoot, recursive: true);
+    }
 
     /// <summary>
     /// AddApplication + AddInfrastructure with the portal address (or <paramref name="baseUrl"/>); the
@@ -41,7 +45,10 @@ public sealed class PortalFixture : IAsyncLifetime
         return services.BuildServiceProvider();
     }
 
-    public static string SessionPath() => Path.Combine(Path.GetTempPath(), "velsaRa-tests", Guid.NewGuid().ToString("N"), "session.json");
+    private static readonly string SessionRoot = Path.Combine(Path.GetTempPath(), "velsaRa-portal-tests-" + Environment.ProcessId);
+
+    /// <summary>A fresh session file path under this run's temporary folder.</summary>
+    public static string SessionPath() => Path.Combine(SessionRoot, Guid.NewGuid().ToString("N"), "session.json");
 
     /// <summary>Signs the seeded person in through ICitizenAuthService (the stand-in approves at once).</summary>
     public async Task<WebSession> SignInAsync(IServiceProvider services)
