@@ -26,7 +26,7 @@ public sealed class DemoAwareEidTokenService : IEidTokenService
         => DemoMode.IsActive ? Task.FromResult(_token.Snapshot()) : _real.SnapshotAsync(ct);
 
     public Task InitializeAsync(string? serial, string? reader, string label, string pin, string puk, CancellationToken ct = default)
-        => DemoMode.IsActive ? Demo(() => _token.Initialize(label, pin, puk)) : _real.InitializeAsync(serial!, reader!, label, pin, puk, ct);
+        => DemoMode.IsActive ? Demo(() => _token.Initialize(label, pin, puk)) : _real.InitializeAsync(serial, reader, label, pin, puk, ct);
 
     public Task<EidKeyPlan> PrepareIssuanceKeysAsync(string serial, string pin, CancellationToken ct = default)
         => DemoMode.IsActive ? Demo(serial, () => _token.PrepareIssuanceKeys(pin)) : _real.PrepareIssuanceKeysAsync(serial, pin, ct);
@@ -38,7 +38,7 @@ public sealed class DemoAwareEidTokenService : IEidTokenService
         byte[] signCertificate, string? tokenLabel, CancellationToken ct = default)
         => DemoMode.IsActive
             ? Demo(serial, () => _token.CompleteIssuance(pin, keys, authCertificate, signCertificate, tokenLabel ?? string.Empty, null))
-            : _real.CompleteIssuanceAsync(serial, pin, keys, authCertificate, signCertificate, tokenLabel!, ct);
+            : _real.CompleteIssuanceAsync(serial, pin, keys, authCertificate, signCertificate, tokenLabel, ct);
 
     public Task CancelIssuanceAsync(string serial, string pin, EidKeySet keys, CancellationToken ct = default)
         => DemoMode.IsActive ? Demo(serial, () => { _token.CancelIssuance(pin, keys); return true; }) : _real.CancelIssuanceAsync(serial, pin, keys, ct);
