@@ -17,10 +17,11 @@ namespace velsaRa.Tests.Presentation;
 
 /// <summary>
 /// The tokens page's jobs through TokensViewModel, built as AppHost builds it, in demo mode (the demo
-/// card stands in for the eID card) against the stand-in portal.
+/// card stands in for the eID card) against a stand-in portal of its own. Demo mode is process-wide,
+/// hence the DemoMode collection.
 /// </summary>
-[Collection(PortalCollection.Name)]
-public sealed class TokensPageTests : IDisposable
+[Collection("DemoMode")]
+public sealed class TokensPageTests : IClassFixture<PortalFixture>, IDisposable
 {
     /// <summary>Runs posts at once, one at a time, as the UI thread would.</summary>
     private sealed class InlineDispatcher : IUiDispatcher
