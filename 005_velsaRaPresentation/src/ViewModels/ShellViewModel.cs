@@ -103,10 +103,10 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
 
     private void OnSessionChanged(object? sender, WebSession? session) => _ui.Post(() =>
     {
+        Refresh(follow: true);
         // Demo mode lives as long as its session (lock, expiry).
         if (session is null)
             DemoMode.IsActive = false;
-        Refresh(follow: true);
     });
 
     private void OnDemoChanged(object? sender, EventArgs e) => _ui.Post(() => Refresh(follow: false));

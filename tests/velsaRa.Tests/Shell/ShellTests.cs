@@ -115,8 +115,11 @@ public sealed class ShellTests(PortalFixture fixture)
 [Collection("DemoMode")]
 public sealed class ShellDemoTests : IDisposable
 {
-    [Fact]
-    public async Task Demo_entry_turns_demo_mode_on_and_demo_logout_turns_it_off()
+    /// <summary>The demo logout, or the demo session ending otherwise (lock, expiry), leaves demo mode.</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task Demo_entry_turns_demo_mode_on_and_demo_logout_turns_it_off(bool sessionExpires)
     {
         var services = new ServiceCollection().AddLogging().AddApplication().AddInfrastructure(new ConfigurationBuilder().Build());
         services.AddSingleton(new WebSessionStore(PortalFixture.SessionPath()));
@@ -130,7 +133,10 @@ public sealed class ShellDemoTests : IDisposable
         Assert.True(shell.IsAuthenticated);
         Assert.Equal("dashboard", nav.CurrentRoute);
 
-        await shell.DemoLogoutCommand.ExecuteAsync(null);
+        if (sessionExpires)
+            await provider.GetRequiredService<IWebSessionStore>().ExpireAsync();
+        else
+            await shell.DemoLogoutCommand.ExecuteAsync(null);
         Assert.False(DemoMode.IsActive);
         Assert.False(shell.IsDemo);
         Assert.Null(provider.GetRequiredService<IWebSessionStore>().Current);
