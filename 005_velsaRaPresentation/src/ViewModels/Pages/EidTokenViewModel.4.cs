@@ -194,14 +194,14 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             ActionState outcome;
             try
             {
-                var message = await _tokens.InitializeAsync(
-                    label, pin, puk, org, serial, reader).ConfigureAwait(false);
+                await _tokens.InitializeAsync(serial, reader, label, pin, puk).ConfigureAwait(false);
                 // These run on the background thread and only after a successful initialize; a
                 // failure keeps the form open with its entries.
                 _showInitForm = false;
                 ClearInit();
-                // The message returned by InitializeAsync is used as a localization key.
-                outcome = ActionState.Done(TokenMessages.T(_l10n, message));
+                // The certificate sheet later preselects the organisation this token was formatted for.
+                _formatChoice = serial is null ? null : (serial, org);
+                outcome = ActionState.Done(TokenMessages.T(_l10n, "initDone"));
             }
             catch (Exception ex) when (ex is not OutOfMemoryException)
             {
@@ -284,7 +284,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
                 // known.
                 string headline = issuer != null
                     ? issuer.Organization?.Name ?? TokenMessages.T(l, "personalToken")
-                    : TokenMessages.T(l, state.Kind == EidCertStateKind.NoCertificate
+                    : TokenMessages.T(l, state.Kind == EidCertStateKind.None
                         ? "statusNoCert" : "issuerUnknown");
                 var parts = new List<string>();
                 if (issuer?.Organization != null)
@@ -341,7 +341,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             EidCertStateKind.Valid => (TokenMessages.T(_l10n, "statusValid"), "OK"),
             EidCertStateKind.Revoked => (TokenMessages.T(_l10n, "statusRevoked"), "Bad"),
             EidCertStateKind.Expired => (TokenMessages.T(_l10n, "statusExpired"), "Bad"),
-            EidCertStateKind.NoCertificate => (TokenMessages.T(_l10n, "statusNoCert"), "Idle"),
+            EidCertStateKind.None => (TokenMessages.T(_l10n, "statusNoCert"), "Idle"),
             _ => (TokenMessages.T(_l10n, "statusUnknown"), "Idle"),
         };
 }

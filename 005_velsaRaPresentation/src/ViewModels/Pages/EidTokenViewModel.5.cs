@@ -3,7 +3,6 @@ namespace velsaRa.Presentation.ViewModels.Pages;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using velsaRa.Application.Services;
 using velsaRa.Domain.Tokens.Eid;
 using velsaRa.Presentation.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -101,7 +100,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             used.Add(idHex);
             EidTokenCertificate? cert = certificates.FirstOrDefault(c => c.KeyIdHex == idHex);
             EidTokenObject? key = keys.FirstOrDefault(k => k.IdHex == idHex);
-            string roleKey = role == EidKeyRole.Authentication ? "auth" : "sign";
+            string roleKey = role == EidKeyRole.Auth ? "auth" : "sign";
 
             // With a certificate, each missing bound shows as a dash. Without one, the text says
             // "no key" only when the key is missing too. A lone key shows just a dash, because the
@@ -117,20 +116,20 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
                 _ => (TokenMessages.T(l, "statusValid"), "OK"),
             };
             pairRows.Add(new TokenCertRow(
-                RoleKey: roleKey,
-                Title: TokenMessages.T(l, role == EidKeyRole.Authentication ? "roleAuth" : "roleSign"),
-                Glyph: role == EidKeyRole.Authentication ? "\uE8D7" : "\uE70F",
-                Validity: validity,
+                Role: roleKey,
+                Title: TokenMessages.T(l, role == EidKeyRole.Auth ? "roleAuth" : "roleSign"),
+                Glyph: role == EidKeyRole.Auth ? "\uE8D7" : "\uE70F",
+                Dates: validity,
                 Serial: cert?.SerialHex ?? string.Empty,
-                Status: badge,
-                StatusTone: tone,
-                IsExpanded: _expandedRoles.Contains(roleKey),
-                HasCertificate: cert is not null,
+                PillText: badge,
+                PillVariant: tone,
+                Expanded: _expandedRoles.Contains(roleKey),
+                HasCert: cert is not null,
                 Holder: cert is null ? string.Empty : HolderText(cert),
-                Key: key is null ? TokenMessages.T(l, "noKey") : KeyText(key),
-                KeyId: idHex,
-                Subject: cert?.Subject ?? string.Empty,
-                Issuer: cert?.IssuerDn ?? string.Empty));
+                KeyText: key is null ? TokenMessages.T(l, "noKey") : KeyText(key),
+                ObjectId: idHex,
+                SubjectDn: cert?.Subject ?? string.Empty,
+                IssuerDn: cert?.IssuerDn ?? string.Empty));
         }
         Replace(CertRows, pairRows);
 
@@ -308,7 +307,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         // the previous text stays, hidden behind ShowIssued.
         if (ShowIssued && state.Issuer is TokenIssuer done)
         {
-            IssuedText = IssueText(done, supersede: true);
+            IssuedText = IssueText(done, done: true);
             IssuedOrgText = done.Organization?.Name ?? TokenMessages.T(l, "personalIssuer");
         }
 
@@ -329,7 +328,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
 
         ShowApprove = onCertificateSheet && state.IsBusy && state.Kind == IssueStateKind.Approve;
         ApproveOnPhoneText = TokenMessages.T(l, "approveOnPhone");
-        ApproveIssueText = IssueText(_issuingFor, supersede: false);
+        ApproveIssueText = IssueText(_issuingFor, done: false);
         CodeLabel = TokenMessages.T(l, "codeLabel");
         VerificationCode = state.Code ?? string.Empty;
         CodeMatchHint = TokenMessages.T(l, "codeMatchHint");
@@ -401,7 +400,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             TokenIssueScope scope = IssueScope(token);
             switch (scope.Kind)
             {
-                case TokenIssueScopeKind.Organization:
+                case TokenIssueScopeKind.Choose:
                     ShowOrgLoading = _orgsLoad == Load.Loading;
                     // The picker shows only once loading has ended and there is at least one
                     // option. The change summary shows whenever loading is not in progress, even
@@ -414,14 +413,14 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
                     ScopeLockedValue = scope.Issuer.Organization?.Name ?? TokenMessages.T(l, "personalOption");
                     ShowChangeSummary = true;
                     break;
-                case TokenIssueScopeKind.Failed:
+                case TokenIssueScopeKind.ListFailed:
                     ScopeError = TokenMessages.T(l, "orgListFailed");
                     ShowScopeRefresh = true;
                     break;
-                case TokenIssueScopeKind.NotRepresented:
+                case TokenIssueScopeKind.OrgNotRepresented:
                     ScopeError = TokenMessages.F(l, "orgNotRepresented", scope.Organization.Name);
                     break;
-                case TokenIssueScopeKind.Unknown:
+                case TokenIssueScopeKind.Personnel:
                     ScopeError = TokenMessages.T(l, "scopeUnknown");
                     ShowScopeRefresh = true;
                     break;
