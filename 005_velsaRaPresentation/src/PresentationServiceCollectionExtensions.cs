@@ -16,6 +16,8 @@ public static class PresentationServiceCollectionExtensions
         services.AddTransient<EidTokenViewModel>();
         services.AddTransient<TokensViewModel>();
         services.AddTransient<StampPlacementViewModel>();
+        services.AddTransient<SignViewModel>();
+        services.AddSingleton<Services.PendingRegistrations>();
         return services;
     }
 }
