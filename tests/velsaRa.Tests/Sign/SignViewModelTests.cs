@@ -22,6 +22,7 @@ public sealed class SignViewModelTests(PortalFixture fixture) : IDisposable
 {
     private static readonly byte[] Pdf = "%PDF-1.4\n1 0 obj << /Type /Page >> endobj\n%%EOF\n"u8.ToArray();
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "velsaRa-tests", Guid.NewGuid().ToString("N"));
+    private bool _demo;
     private readonly string _file = "contract-" + Guid.NewGuid().ToString("N")[..8] + ".pdf";
 
     [Fact]
@@ -131,7 +132,8 @@ public sealed class SignViewModelTests(PortalFixture fixture) : IDisposable
 
     private async Task<(ServiceProvider, SignViewModel)> OpenAsync(bool demo = false, bool select = true)
     {
-        DemoMode.IsActive = demo;
+        if (demo)
+            DemoMode.IsActive = _demo = true;
         var services = fixture.Services(s =>
         {
             s.AddPresentation(new ConfigurationBuilder().Build());
@@ -161,7 +163,8 @@ public sealed class SignViewModelTests(PortalFixture fixture) : IDisposable
 
     public void Dispose()
     {
-        DemoMode.IsActive = false;
+        if (_demo)
+            DemoMode.IsActive = false;
         if (Directory.Exists(_dir))
             Directory.Delete(_dir, recursive: true);
     }

@@ -53,17 +53,24 @@ public sealed partial class SignViewModel : ObservableObject, IDisposable
         IPdfDigestSigningService digest, ISignedPdfStore store, ICitizenCertificateService certs,
         IOrgService orgs, IWebSessionStore sessions, ITokenRegistry tokens, ITokenPdfSigner tokenSigner,
         IDesktopActivityLog activity, PendingRegistrations pending, IOptions<velsaRaOptions> options,
-        INavigationService? navigation = null)
+        IUiDispatcher ui, INavigationService? navigation = null)
     {
         (_l10n, Placement, _pades, _digest, _store, _certs, _orgs) = (l10n, placement, pades, digest, store, certs, orgs);
         (_sessions, _tokens, _tokenSigner, _activity, _pending, _navigation) = (sessions, tokens, tokenSigner, activity, pending, navigation);
         DownloadsUri = Uri.TryCreate(options.Value.Backend.BaseUrl, UriKind.Absolute, out var portal)
             ? new Uri(portal, "/download") : null;
 
-        // An empty name re-reads every label (they are read from the culture on each get).
-        _onCulture = (_, _) => OnPropertyChanged(string.Empty);
+        // An empty name re-reads every label (they are read from the culture on each get); the
+        // signer list is rebuilt for its texts and the organization names in the new language.
+        _onCulture = (_, _) => { OnPropertyChanged(string.Empty); _ = LoadSignersAsync(); };
         _l10n.CultureChanged += _onCulture;
-        _onSession = (_, _) => { OnPropertyChanged(nameof(CanSign)); OnPropertyChanged(nameof(CanStartPhone)); _ = LoadSignersAsync(); };
+        // Sign-in and expiry are reported from any thread; the list is rebuilt on the UI thread.
+        _onSession = (_, _) => ui.Post(() =>
+        {
+            OnPropertyChanged(nameof(CanSign));
+            OnPropertyChanged(nameof(CanStartPhone));
+            _ = LoadSignersAsync();
+        });
         _sessions.Changed += _onSession;
         Placement.BlockingChanged += OnPlacementBlocking;
         _ = LoadSignersAsync();
