@@ -3,7 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using velsaRa.Application.Abstractions;
 using velsaRa.Domain.Org;
 using velsaRa.Domain.Tokens;
-using velsaRa.Domain.Tokens.Eid;
 using velsaRa.Presentation.Services;
 
 namespace velsaRa.Presentation.ViewModels.Pages;
