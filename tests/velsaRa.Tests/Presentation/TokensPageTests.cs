@@ -243,6 +243,9 @@ public sealed class TokensPageTests : IClassFixture<PortalFixture>, IDisposable
         Assert.Matches("^[0-9]{5}$", Assert.Single(codes));
         Assert.Equal(org.Etsi, records.Issuer(DemoToken.Serial)?.Organization?.Etsi);
         await Until(() => HoldsPortalCertificates() && Eid.CertRows.Count == 2 && Eid.IssuedOrgValue == org.NameIn("mn"));
+        // The token reader finds the card's certificates among the person's, with their organization.
+        var listed = (await _sp.GetRequiredService<ICitizenCertificateService>().ListAsync()).Value!.Certificates;
+        Assert.All(Card.CertificateRows(), r => Assert.Equal(org.Etsi, TokenCertificateScope.Find(r.Certificate, listed)?.Organization?.Etsi));
 
         // Renewal: the portal names the certificates it supersedes, and the write fails and is resumed.
         string[] first = OnPortal();
