@@ -17,10 +17,11 @@ namespace velsaRa.Tests.Presentation;
 
 /// <summary>
 /// The tokens page's jobs through TokensViewModel, built as AppHost builds it, in demo mode (the demo
-/// card stands in for the eID card) against the stand-in portal.
+/// card stands in for the eID card) against a stand-in portal of its own. Demo mode is process-wide,
+/// hence the DemoMode collection.
 /// </summary>
-[Collection(PortalCollection.Name)]
-public sealed class TokensPageTests : IDisposable
+[Collection("DemoMode")]
+public sealed class TokensPageTests : IClassFixture<PortalFixture>, IDisposable
 {
     /// <summary>Runs posts at once, one at a time, as the UI thread would.</summary>
     private sealed class InlineDispatcher : IUiDispatcher
@@ -242,6 +243,9 @@ public sealed class TokensPageTests : IDisposable
         Assert.Matches("^[0-9]{5}$", Assert.Single(codes));
         Assert.Equal(org.Etsi, records.Issuer(DemoToken.Serial)?.Organization?.Etsi);
         await Until(() => HoldsPortalCertificates() && Eid.CertRows.Count == 2 && Eid.IssuedOrgValue == org.NameIn("mn"));
+        // The token reader finds the card's certificates among the person's, with their organization.
+        var listed = (await _sp.GetRequiredService<ICitizenCertificateService>().ListAsync()).Value!.Certificates;
+        Assert.All(Card.CertificateRows(), r => Assert.Equal(org.Etsi, TokenCertificateScope.Find(r.Certificate, listed)?.Organization?.Etsi));
 
         // Renewal: the portal names the certificates it supersedes, and the write fails and is resumed.
         string[] first = OnPortal();
