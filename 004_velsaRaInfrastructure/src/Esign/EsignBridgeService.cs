@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using velsaRa.Application.Abstractions;
+using velsaRa.Domain.Auth;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -14,8 +15,8 @@ namespace velsaRa.Infrastructure.Esign;
 /// <summary>
 /// The local eSign bridge: a WebSocket endpoint on 127.0.0.1 (port <see cref="PortKey"/>; 0 picks a
 /// free one) that tells a connecting page the identity handed over at sign-in — the person id and
-/// the certificate (base64 DER) — in one text message, and nothing once signed out. Started and
-/// stopped with the host.
+/// the certificate (base64 DER; the phone sign-in hands none) — in one text message, and nothing
+/// once signed out. Started and stopped with the host.
 /// </summary>
 public sealed class EsignBridgeService : IEsignBridgeService, IHostedService, IDisposable
 {
@@ -32,10 +33,22 @@ public sealed class EsignBridgeService : IEsignBridgeService, IHostedService, ID
 
     private sealed record Identity(string? PersonId, byte[]? CertificateDer);
 
-    public EsignBridgeService(IConfiguration configuration, ILogger<EsignBridgeService> log)
+    /// <summary>
+    /// The identity follows the web session: set from the session restored at start and from each
+    /// sign-in, cleared at sign-out and expiry.
+    /// </summary>
+    public EsignBridgeService(IConfiguration configuration, IWebSessionStore sessions, ILogger<EsignBridgeService> log)
     {
         _port = configuration.GetValue<int?>(PortKey);
         _log = log;
+        sessions.Changed += (_, session) => Follow(session);
+        Follow(sessions.Current);
+    }
+
+    private void Follow(WebSession? session)
+    {
+        if (session is null) ClearIdentity();
+        else SetIdentity(session.NationalId ?? session.UserId, null);
     }
 
     public bool IsRunning { get; private set; }
