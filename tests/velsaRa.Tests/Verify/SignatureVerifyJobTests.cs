@@ -17,7 +17,7 @@ namespace velsaRa.Tests.Verify;
 public class SignatureVerifyJobTests
 {
     private const string DocId = "0f8fad5b-d9cb-469f-a165-70867728950e";
-    private static readonly byte[] Pdf = Encoding.ASCII.GetBytes($"%PDF-1.7\n<< /URI (https://ca.registry.example/verify/{DocId}) >>\n%%EOF\n");
+    private static readonly byte[] Pdf = Encoding.ASCII.GetBytes($"%PDF-1.7\n<< /URI (https://registry.test/verify/{DocId}) >>\n%%EOF\n");
 
     private static readonly PdfVerifySignature Good = new(
         "valid", [], "Bat Dorj", "", "", "", [], "", "2024-01-02T03:04:05Z", null!,
@@ -78,7 +78,7 @@ public class SignatureVerifyJobTests
         Assert.Equal(string.Format(CultureInfo.CurrentCulture, l.GetString("SigVerify_Doc_IntactLater_Format"), 1),
             Row(vm.Signatures[0], l, "Document"));
         Assert.Equal(l.GetString("SigVerify_Doc_Intact"), Row(vm.Signatures[1], l, "Document"));
-        Assert.Equal("https://ca.registry.example/verify/" + DocId, vm.RegistryUrl);
+        Assert.Equal("https://ca.velsara.mn/verify/" + DocId, vm.RegistryUrl);
     }
 
     [Theory]

@@ -176,7 +176,7 @@ public sealed partial class SignatureVerifyPage : Page
         // Only an absolute URI under the fixed verification prefix is launched. Any other value
         // makes the click do nothing.
         if (!Uri.TryCreate(ViewModel.RegistryUrl, UriKind.Absolute, out var uri) ||
-            !ViewModel.RegistryUrl.StartsWith("https://ca.registry.example/verify/", StringComparison.Ordinal))
+            !ViewModel.RegistryUrl.StartsWith("https://ca.velsara.mn/verify/", StringComparison.Ordinal))
         {
             return;
         }
