@@ -25,7 +25,7 @@ internal static class PageLayout
             ? "Light"
             : "Dark";
 
-        foreach (var dictionary in Application.Current.Resources.MergedDictionaries)
+        foreach (var dictionary in Microsoft.UI.Xaml.Application.Current.Resources.MergedDictionaries)
         {
             // Merged dictionaries are searched in order, so the first one defining the key for
             // this theme wins.
@@ -38,7 +38,7 @@ internal static class PageLayout
         }
 
         // Used when no merged dictionary has a theme variant of the key.
-        return (Brush)Application.Current.Resources[key];
+        return (Brush)Microsoft.UI.Xaml.Application.Current.Resources[key];
     }
 
     public static StackPanel Column(double spacing = 20) => new()
@@ -51,7 +51,7 @@ internal static class PageLayout
     {
         Text = text,
         TextWrapping = TextWrapping.Wrap,
-        Style = style is null ? null : (Style)Application.Current.Resources[style]
+        Style = style is null ? null : (Style)Microsoft.UI.Xaml.Application.Current.Resources[style]
     };
 
     /// <summary>Page title with a secondary line under it.</summary>

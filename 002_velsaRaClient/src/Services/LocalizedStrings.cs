@@ -10,7 +10,7 @@ namespace velsaRa.Client.Services;
 /// Localised strings for XAML bindings (<c>{Binding Strings[Key], Source={StaticResource Localized}}</c>). Raises a whole-indexer
 /// change notification when the culture changes in-session.
 /// </summary>
-[Bindable]
+[Microsoft.UI.Xaml.Data.Bindable]
 public sealed class LocalizedStrings : INotifyPropertyChanged
 {
     /// <summary>

@@ -82,6 +82,6 @@ public sealed partial class TokensPage
         // throws, and a resource that is not an IValueConverter fails the cast.
         return (IValueConverter)(Resources.ContainsKey(key)
             ? Resources[key]
-            : Application.Current.Resources[key]);
+            : Microsoft.UI.Xaml.Application.Current.Resources[key]);
     }
 }

@@ -23,6 +23,7 @@ namespace velsaRa.Client.Views.Pages;
 /// and a hosted token reader on the other. The chosen tab is remembered
 /// across launches.
 /// </summary>
+/// <remarks>Токены page; x:Bind DataType = TokensViewModel.</remarks>
 public sealed partial class TokensPage : Page
 {
     /// <summary>
@@ -38,8 +39,14 @@ public sealed partial class TokensPage : Page
 
     public TokensPage()
     {
+        // ViewModel must be set before InitializeComponent, because x:Bind and the Bind helper
+        // read it while the page is built.
         ViewModel = App.Services.GetRequiredService<TokensViewModel>();
         InitializeComponent();
+        ApplyTokenDetailBindings(CertsHeading, ManufacturerLabel, SerialLabel, ErrorText);
+        ApplyForeignTokenBindings(NoForeignTokenCard, ForeignCardsRepeater, ForeignTokenCard, ForeignInfoBar,
+            ForeignCertsHeading, ForeignCertsText, ForeignManufacturerLabel, ForeignManufacturerValue,
+            ForeignSerialLabel, ForeignSerialValue, ForeignErrorText);
 
         ViewModel.Eid.PropertyChanged += OnEidChanged;
 

@@ -1,0 +1,28 @@
+using velsaRa.Client.Controls;
+using Microsoft.UI.Xaml.Data;
+
+namespace velsaRa.Client.Converters;
+
+/// <summary>
+/// Status variant string -> theme brush: "OK" success, "Bad" danger, "Warn" warning, "Accent" accent; "Idle", empty
+/// and anything else muted.
+/// </summary>
+public sealed class StatusVariantBrushConverter : IValueConverter
+{
+    public object Convert(object value, System.Type targetType, object parameter, string language)
+    {
+        return PageLayout.Brush((value as string) switch
+        {
+            "OK" => "EidSuccessBrush",
+            "Bad" => "EidDangerBrush",
+            "Warn" => "EidWarningBrush",
+            "Accent" => "EidAccentBrush",
+            _ => "EidMutedForeground",
+        });
+    }
+
+    public object ConvertBack(object value, System.Type targetType, object parameter, string language)
+    {
+        throw new System.NotSupportedException();
+    }
+}
