@@ -13,6 +13,13 @@ public static class PresentationServiceCollectionExtensions
     public static IServiceCollection AddPresentation(this IServiceCollection services, IConfiguration configuration)
     {
         ArgumentNullException.ThrowIfNull(services);
+        services.AddSingleton<Services.PersonExtras>();
+        services.AddTransient<DashboardViewModel>();
+        services.AddTransient<ChildrenViewModel>();
+        services.AddTransient<ActivityViewModel>();
+        services.AddTransient<OrganizationsViewModel>();
+        services.AddTransient<CertificatesViewModel>();
+        services.AddTransient<SettingsViewModel>();
         services.AddTransient<EidTokenViewModel>();
         services.AddTransient<TokensViewModel>();
         services.AddTransient<StampPlacementViewModel>();

@@ -5,7 +5,8 @@ namespace velsaRa.Presentation.Services;
 
 /// <summary>
 /// Reads the texts from the embedded resources <c>Resources/Strings.resx</c> (Mongolian, the
-/// neutral language) and <c>Strings.en.resx</c> (English).
+/// neutral language) and <c>Strings.en.resx</c> (English). The chosen language is kept in a small
+/// file (by default <c>%LOCALAPPDATA%\velsaRa\language</c>) and read back at the next start.
 /// </summary>
 public sealed class LocalizationService : ILocalizationService
 {
@@ -16,6 +17,33 @@ public sealed class LocalizationService : ILocalizationService
     public static readonly CultureInfo English = CultureInfo.GetCultureInfo("en");
 
     private static readonly ResourceManager Resources = new(ResourceBaseName, typeof(LocalizationService).Assembly);
+
+    /// <summary>Where the chosen language is kept by default.</summary>
+    public static readonly string DefaultPreferencePath = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "velsaRa", "language");
+
+    private readonly string? _preferencePath;
+
+    public LocalizationService() : this(DefaultPreferencePath)
+    {
+    }
+
+    /// <summary>With a null <paramref name="preferencePath"/> the choice is not kept.</summary>
+    public LocalizationService(string? preferencePath)
+    {
+        _preferencePath = preferencePath;
+        try
+        {
+            if (preferencePath is not null && File.Exists(preferencePath) && File.ReadAllText(preferencePath).Trim() == "en")
+                Current = English;
+        }
+        catch (IOException)
+        {
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
+    }
 
     public CultureInfo Current { get; private set; } = Mongolian;
 
@@ -43,6 +71,24 @@ public sealed class LocalizationService : ILocalizationService
         if (Equals(chosen, Current))
             return;
         Current = chosen;
+        Keep(chosen);
         CultureChanged?.Invoke(this, chosen);
+    }
+
+    /// <summary>Writes the choice; a write that fails only means the next start shows Mongolian.</summary>
+    private void Keep(CultureInfo culture)
+    {
+        if (_preferencePath is null) return;
+        try
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_preferencePath)!);
+            File.WriteAllText(_preferencePath, culture.TwoLetterISOLanguageName);
+        }
+        catch (IOException)
+        {
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
     }
 }
