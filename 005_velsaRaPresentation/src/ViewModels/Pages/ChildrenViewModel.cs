@@ -84,9 +84,6 @@ public sealed partial class ChildrenViewModel : ObservableObject, IDisposable
 
     private static bool CanRevoke(ChildRow? row) => false;
 
-    public void Dispose()
-    {
-        _cts.Cancel();
-        _cts.Dispose();
-    }
+    /// <summary>Ends a pending load; the page calls it on each unload, so it may run more than once.</summary>
+    public void Dispose() => _cts.Cancel();
 }

@@ -124,11 +124,8 @@ public sealed partial class DashboardViewModel : ObservableObject, IDisposable
         IsLoading = false;
     }
 
-    public void Dispose()
-    {
-        _cts.Cancel();
-        _cts.Dispose();
-    }
+    /// <summary>Ends a pending load; the page calls it on each unload, so it may run more than once.</summary>
+    public void Dispose() => _cts.Cancel();
 }
 
 /// <summary>Small text helpers the person pages share.</summary>

@@ -64,11 +64,8 @@ public abstract partial class PersonListViewModel<TRow> : ObservableObject, IDis
     protected static Result<IEnumerable<TRow>> Map<T>(Result<T> result, Func<T, IEnumerable<TRow>> rows)
         => result.IsSuccess ? Result<IEnumerable<TRow>>.Success(rows(result.Value)) : Result<IEnumerable<TRow>>.Failure(result.Error);
 
-    public void Dispose()
-    {
-        _cts.Cancel();
-        _cts.Dispose();
-    }
+    /// <summary>Ends a pending load; the page calls it on each unload, so it may run more than once.</summary>
+    public void Dispose() => _cts.Cancel();
 }
 
 /// <summary>The activity page: this PC's own actions while signed in (the desktop activity log).</summary>
