@@ -56,7 +56,7 @@ public sealed partial class ChildrenViewModel : ObservableObject, IDisposable
             foreach (var c in result.Value)
                 Items.Add(new ChildRow(c.Etsi, c.RegNo, c.Name, c.BirthDate,
                     _l10n.GetString(c.Registered ? "Child_Registered" : "Child_NotRegistered"),
-                    c.Registered ? "OK" : "Warn", Texts.Date(c.CertNotAfter)));
+                    c.Registered ? "OK" : "Warn", PersonTexts.Date(c.CertNotAfter)));
             IsEmptyList = Items.Count == 0;
         }
         else if (Items.Count > 0)

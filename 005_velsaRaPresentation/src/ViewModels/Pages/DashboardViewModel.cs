@@ -36,7 +36,7 @@ public sealed partial class DashboardViewModel : ObservableObject, IDisposable
         (_dashboard, _log, _sessions, _extras, _l10n) = (dashboard, log, sessions, extras, l10n);
         var name = _sessions.Current?.FullName;
         DisplayName = string.IsNullOrWhiteSpace(name) ? l10n.GetString("Common_User") : name;
-        Initials = Texts.Initials(name);
+        Initials = PersonTexts.Initials(name);
         Greeting = l10n.GetString("Dashboard_Greeting");
         Subtitle = l10n.GetString("Dashboard_Subtitle");
         StatusBadge = l10n.GetString(DemoMode.IsActive ? "Demo_Badge" : "Profile_Active");
@@ -95,8 +95,8 @@ public sealed partial class DashboardViewModel : ObservableObject, IDisposable
         foreach (var entry in _log.Entries)
         {
             var row = new ActivityRow(
-                Texts.Label(_l10n, "Activity_Result_", entry.Result), string.Empty, entry.Detail ?? string.Empty,
-                Texts.Ref(entry.Id), Texts.Time(entry.CreatedAt), Texts.Label(_l10n, "Activity_Kind_", entry.Type), entry.Source);
+                PersonTexts.Label(_l10n, "Activity_Result_", entry.Result), string.Empty, entry.Detail ?? string.Empty,
+                PersonTexts.Ref(entry.Id), PersonTexts.Time(entry.CreatedAt), PersonTexts.Label(_l10n, "Activity_Kind_", entry.Type), entry.Source);
             Activity.Add(row);
             if (RecentActivity.Count < RecentCount)
                 RecentActivity.Add(row);
@@ -111,11 +111,11 @@ public sealed partial class DashboardViewModel : ObservableObject, IDisposable
             ? _extras.ValidCertificateCount.ToString(CultureInfo.CurrentCulture) : "—";
         if (summary.IsSuccess)
         {
-            DisplayLastLogin = summary.Value.LastLoginAt is { } last ? Texts.Time(last) : "—";
+            DisplayLastLogin = summary.Value.LastLoginAt is { } last ? PersonTexts.Time(last) : "—";
             DisplayLoginCount = summary.Value.LoginCount.ToString(CultureInfo.CurrentCulture);
             Devices.Clear();
             foreach (var d in summary.Value.Devices)
-                Devices.Add(new DeviceRow(Texts.Label(_l10n, "Dashboard_Device_", d.Status), Texts.Platform(d.Platform), Texts.Time(d.CreatedAt)));
+                Devices.Add(new DeviceRow(PersonTexts.Label(_l10n, "Dashboard_Device_", d.Status), PersonTexts.Platform(d.Platform), PersonTexts.Time(d.CreatedAt)));
         }
         else
         {
@@ -129,7 +129,7 @@ public sealed partial class DashboardViewModel : ObservableObject, IDisposable
 }
 
 /// <summary>Small text helpers the person pages share.</summary>
-internal static class Texts
+internal static class PersonTexts
 {
     /// <summary>The first letters of the first two names, upper case; "?" without a name.</summary>
     public static string Initials(string? name)

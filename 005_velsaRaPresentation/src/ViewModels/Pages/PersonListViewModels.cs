@@ -74,11 +74,11 @@ public sealed class ActivityViewModel(IDesktopActivityLog log, ILocalizationServ
 {
     protected override Task<Result<IEnumerable<LogRow>>> FetchAsync(CancellationToken ct)
         => Task.FromResult(Result<IEnumerable<LogRow>>.Success(log.Entries.Select(e => new LogRow(
-            e.Id.ToString(), e.Type, Texts.Label(L10n, "Activity_Kind_", e.Type),
+            e.Id.ToString(), e.Type, PersonTexts.Label(L10n, "Activity_Kind_", e.Type),
             e.Type switch { "AUTH" => "\uE77B", "PDF_SIGN" => "\uE70F", _ => "\uE81C" },
             e.Type switch { "AUTH" => "Accent", "PDF_SIGN" => "OK", _ => "Idle" },
-            Texts.Time(e.CreatedAt), e.Source, e.Detail ?? string.Empty,
-            Texts.Label(L10n, "Activity_Result_", e.Result), e.Result == "OK" ? "OK" : "Bad", e.Result)).ToList()));
+            PersonTexts.Time(e.CreatedAt), e.Source, e.Detail ?? string.Empty,
+            PersonTexts.Label(L10n, "Activity_Result_", e.Result), e.Result == "OK" ? "OK" : "Bad", e.Result)).ToList()));
 }
 
 /// <summary>One organization the person represents.</summary>
@@ -116,13 +116,13 @@ public sealed class CertificatesViewModel(ICitizenCertificateService certificate
             der = Convert.FromBase64String(c.CertValueB64);
             using var cert = X509CertificateLoader.LoadCertificate(der);
             subject = cert.GetNameInfo(X509NameType.SimpleName, forIssuer: false);
-            until = Texts.Date(cert.NotAfter);
+            until = PersonTexts.Date(cert.NotAfter);
         }
         catch (Exception e) when (e is FormatException or CryptographicException)
         {
         }
         var (state, variant) = c.IsRevoked ? ("Tk_statusRevoked", "Bad") : c.IsValid ? ("Tk_statusValid", "OK") : ("Tk_statusExpired", "Warn");
-        return new CertificateRow(c.SerialNumber, Texts.Label(L10n, "Cert_Type_", c.Type),
+        return new CertificateRow(c.SerialNumber, PersonTexts.Label(L10n, "Cert_Type_", c.Type),
             c.Organization?.Name ?? L10n.GetString("Tk_personalIssuer"), L10n.GetString(c.IsToken ? "Cert_Storage_Token" : "Cert_Storage_Remote"),
             subject, until, L10n.GetString(state), variant, der);
     }
