@@ -5,8 +5,9 @@ namespace velsaRa.Presentation.Services;
 
 /// <summary>
 /// Reads the texts from the embedded resources <c>Resources/Strings.resx</c> (Mongolian, the
-/// neutral language) and <c>Strings.en.resx</c> (English). The chosen language is kept in a small
-/// file (by default <c>%LOCALAPPDATA%\velsaRa\language</c>) and read back at the next start.
+/// neutral language) and <c>Strings.en.resx</c> (English). Built with a preference path (the host
+/// uses <see cref="DefaultPreferencePath"/>), it keeps the chosen language there and reads it back at
+/// the next start; built without one, it keeps nothing.
 /// </summary>
 public sealed class LocalizationService : ILocalizationService
 {
@@ -18,17 +19,17 @@ public sealed class LocalizationService : ILocalizationService
 
     private static readonly ResourceManager Resources = new(ResourceBaseName, typeof(LocalizationService).Assembly);
 
-    /// <summary>Where the chosen language is kept by default.</summary>
+    /// <summary>Where the host keeps the chosen language: <c>%LOCALAPPDATA%\velsaRa\language</c>.</summary>
     public static readonly string DefaultPreferencePath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "velsaRa", "language");
 
     private readonly string? _preferencePath;
 
-    public LocalizationService() : this(DefaultPreferencePath)
+    public LocalizationService() : this(null)
     {
     }
 
-    /// <summary>With a null <paramref name="preferencePath"/> the choice is not kept.</summary>
+    /// <summary>Keeps the choice in <paramref name="preferencePath"/>; null keeps nothing.</summary>
     public LocalizationService(string? preferencePath)
     {
         _preferencePath = preferencePath;
