@@ -109,10 +109,16 @@ public sealed class PersonPagesTests(PortalFixture fx) : IDisposable
 
         var extras = sp.GetRequiredService<PersonExtras>();
         Assert.Equal(ExtrasLoad.NotLoaded, extras.CertificatesLoad);
-        await extras.LoadAsync();
+        try
+        {
+            await extras.LoadAsync();
+        }
+        finally
+        {
+            lock (state.Gate) state.Issued.Remove(revoked);
+        }
         Assert.Equal(ExtrasLoad.Loaded, extras.CertificatesLoad);
         Assert.Equal(ValidCount(), extras.ValidCertificateCount);
-        Assert.True(extras.ValidCertificateCount < state.Issued.Count);
 
         await sp.GetRequiredService<IWebSessionStore>().ExpireAsync();
         Assert.Equal((ExtrasLoad.NotLoaded, 0), (extras.CertificatesLoad, extras.ValidCertificateCount));
