@@ -11,7 +11,13 @@ public sealed class StatusVariantBrushConverter : IValueConverter
 {
     public object Convert(object value, System.Type targetType, object parameter, string language)
     {
-        return PageLayout.Brush((value as string) switch
+        return BrushFor(value as string);
+    }
+
+    /// <summary>The brush for a variant, for pages built in code.</summary>
+    public static Microsoft.UI.Xaml.Media.Brush BrushFor(string? variant)
+    {
+        return PageLayout.Brush(variant switch
         {
             "OK" => "EidSuccessBrush",
             "Bad" => "EidDangerBrush",

@@ -13,17 +13,35 @@ public sealed class ThemeService : IThemeService
 
     private FrameworkElement? _root;
 
-    /// <summary>Takes the window's root element and gives it the stored theme.</summary>
+    /// <inheritdoc />
+    public AppTheme Current => Enum.TryParse(PreferenceStore.Read(ThemeKey), out AppTheme theme) ? theme : AppTheme.System;
+
+    /// <inheritdoc />
+    public void SetTheme(AppTheme theme)
+    {
+        PreferenceStore.Write(ThemeKey, theme.ToString());
+        Apply();
+    }
+
+    /// <summary>Takes the window's root element and gives it the chosen theme.</summary>
     public void ApplyToRoot(FrameworkElement root)
     {
         _root = root;
-        root.RequestedTheme = ToElementTheme(PreferenceStore.Read(ThemeKey));
+        Apply();
     }
 
-    private static ElementTheme ToElementTheme(string? theme) => theme switch
+    private void Apply()
     {
-        "Light" => ElementTheme.Light,
-        "Dark" => ElementTheme.Dark,
-        _ => ElementTheme.Default,
-    };
+        if (_root is null)
+        {
+            return;
+        }
+
+        _root.RequestedTheme = Current switch
+        {
+            AppTheme.Light => ElementTheme.Light,
+            AppTheme.Dark => ElementTheme.Dark,
+            _ => ElementTheme.Default,
+        };
+    }
 }
