@@ -71,7 +71,7 @@ internal static class AppHost
             .AddPresentation(builder.Configuration);
 
         builder.Services.AddSingleton<IPortalAddressOverride, PortalAddressOverride>();
-        builder.Services.AddSingleton<ILocalizationService, LocalizationService>();
+        builder.Services.AddSingleton<ILocalizationService>(new LocalizationService(LocalizationService.DefaultPreferencePath));
         builder.Services.AddSingleton<IThemeService, ThemeService>();
         builder.Services.AddSingleton<INavigationService, NavigationService>();
         // A single instance bound to the queue passed in, so every consumer marshals work onto

@@ -189,8 +189,8 @@ internal sealed class WebView2PdfSignatureVerifier(Func<Panel> host) : IPdfSigna
             };
             // Only failure is signalled here. A successful load still waits for the page's own
             // ready message.
-            core.NavigationCompleted += (_, e) => { if (!e.IsSuccess) _ = ready.TrySetResult(false); };
-            core.WebMessageReceived += (_, e) =>
+            core.NavigationCompleted += (sender, e) => { if (!e.IsSuccess) _ = ready.TrySetResult(false); };
+            core.WebMessageReceived += (sender, e) =>
             {
                 string kind;
                 try { kind = e.TryGetWebMessageAsString() ?? string.Empty; }
