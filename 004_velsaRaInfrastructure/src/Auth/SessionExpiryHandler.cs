@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text.Json;
 using velsaRa.Application.Abstractions;
+using velsaRa.Application.Demo;
 using Microsoft.Extensions.Logging;
 
 namespace velsaRa.Infrastructure.Auth;
@@ -40,11 +41,13 @@ public sealed class SessionExpiryHandler : DelegatingHandler
         // never altered or retried here.
         var response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
 
-        // All four conditions must hold; the body is read last, so responses that are not 401 on a
-        // session route with a live session are never buffered.
+        // All conditions must hold; the body is read last, so responses that are not 401 on a
+        // session route with a live session are never buffered. A demo session is local (the portal
+        // never issued it), so a 401 does not end it.
         if (response.StatusCode == HttpStatusCode.Unauthorized
             && IsSessionRoute(request.RequestUri?.AbsolutePath)
             && _sessions.Current is not null
+            && !DemoMode.IsActive
             && !await IsUnverifiedSignatureAsync(response, cancellationToken).ConfigureAwait(false))
         {
             _logger.LogWarning("Portal answered 401 on a session route; clearing the local session.");

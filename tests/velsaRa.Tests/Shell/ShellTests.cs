@@ -1,10 +1,7 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using velsaRa.Application;
 using velsaRa.Application.Abstractions;
 using velsaRa.Application.Demo;
-using velsaRa.Infrastructure;
-using velsaRa.Infrastructure.Auth;
 using velsaRa.Presentation;
 using velsaRa.Presentation.Navigation;
 using velsaRa.Presentation.Services;
@@ -111,9 +108,9 @@ public sealed class ShellTests(PortalFixture fixture)
     }
 }
 
-/// <summary>The demo entry and the demo logout (DemoMode is process-wide).</summary>
+/// <summary>The demo entry and the demo logout (DemoMode is process-wide), with a stand-in portal of its own.</summary>
 [Collection("DemoMode")]
-public sealed class ShellDemoTests : IDisposable
+public sealed class ShellDemoTests(PortalFixture fixture) : IClassFixture<PortalFixture>, IDisposable
 {
     /// <summary>The demo logout, or the demo session ending otherwise (lock, expiry), leaves demo mode.</summary>
     [Theory]
@@ -121,25 +118,25 @@ public sealed class ShellDemoTests : IDisposable
     [InlineData(true)]
     public async Task Demo_entry_turns_demo_mode_on_and_demo_logout_turns_it_off(bool sessionExpires)
     {
-        var services = new ServiceCollection().AddLogging().AddApplication().AddInfrastructure(new ConfigurationBuilder().Build());
-        services.AddSingleton(new WebSessionStore(PortalFixture.SessionPath()));
-        ShellHost.Presentation(services);
-        using var provider = services.BuildServiceProvider();
-        var (shell, nav) = ShellHost.Open(provider);
+        using var services = fixture.Services(ShellHost.Presentation);
+        var (shell, nav) = ShellHost.Open(services);
 
-        provider.GetRequiredService<LoginViewModel>().StartDemoCommand.Execute(null);
+        services.GetRequiredService<LoginViewModel>().StartDemoCommand.Execute(null);
         Assert.True(DemoMode.IsActive);
         Assert.True(shell.IsDemo);
         Assert.True(shell.IsAuthenticated);
         Assert.Equal("dashboard", nav.CurrentRoute);
+        // The portal does not know the demo session; its 401 does not end it.
+        Assert.True((await services.GetRequiredService<IDashboardService>().GetAsync()).IsFailure);
+        Assert.True(shell.IsAuthenticated);
 
         if (sessionExpires)
-            await provider.GetRequiredService<IWebSessionStore>().ExpireAsync();
+            await services.GetRequiredService<IWebSessionStore>().ExpireAsync();
         else
             await shell.DemoLogoutCommand.ExecuteAsync(null);
         Assert.False(DemoMode.IsActive);
         Assert.False(shell.IsDemo);
-        Assert.Null(provider.GetRequiredService<IWebSessionStore>().Current);
+        Assert.Null(services.GetRequiredService<IWebSessionStore>().Current);
         Assert.Equal("login", nav.CurrentRoute);
     }
 
