@@ -41,8 +41,16 @@ public sealed class PortalFixture : IAsyncLifetime
         var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(config);
         services.AddApplication().AddInfrastructure(config);
         services.AddSingleton(new WebSessionStore(SessionPath()));
+        // WinRT's PDF renderer is Windows-only; off Windows its module's finalizer can crash the test host.
+        services.AddSingleton<IPdfPageRenderer, NoPreview>();
         swap?.Invoke(services);
         return services.BuildServiceProvider();
+    }
+
+    private sealed class NoPreview : IPdfPageRenderer
+    {
+        public Task<byte[]?> RenderPngAsync(byte[] pdf, int pageIndex, uint pixelWidth, CancellationToken ct = default) =>
+            Task.FromResult<byte[]?>(null);
     }
 
     private static readonly string SessionRoot = Path.Combine(Path.GetTempPath(), "velsaRa-portal-tests-" + Environment.ProcessId);
