@@ -1,5 +1,6 @@
 using System.Text.Json;
 using velsaRa.Application.Abstractions;
+using velsaRa.Application.Demo;
 using velsaRa.Domain.Auth;
 
 namespace velsaRa.Infrastructure.Auth;
@@ -40,14 +41,17 @@ public sealed class WebSessionStore : IWebSessionStore
 
     public event EventHandler<WebSession?>? Changed;
 
-    /// <summary>Makes <paramref name="session"/> current (after an approved sign-in) and keeps it on disk.</summary>
+    /// <summary>Makes <paramref name="session"/> current (after an approved sign-in) and keeps it on disk, unless in demo mode.</summary>
     public void Set(WebSession session)
     {
         lock (_gate)
         {
             _current = session;
-            Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
-            File.WriteAllText(_path, JsonSerializer.Serialize(session, Json));
+            if (!DemoMode.IsActive)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
+                File.WriteAllText(_path, JsonSerializer.Serialize(session, Json));
+            }
         }
         Changed?.Invoke(this, session);
     }
@@ -58,7 +62,8 @@ public sealed class WebSessionStore : IWebSessionStore
         {
             if (_current is null && !File.Exists(_path)) return Task.CompletedTask;
             _current = null;
-            File.Delete(_path);
+            // A demo session was never written.
+            if (File.Exists(_path)) File.Delete(_path);
         }
         Changed?.Invoke(this, null);
         return Task.CompletedTask;

@@ -23,14 +23,6 @@ namespace velsaRa.Tests.Presentation;
 [Collection("DemoMode")]
 public sealed class TokensPageTests : IClassFixture<PortalFixture>, IDisposable
 {
-    /// <summary>Runs posts at once, one at a time, as the UI thread would.</summary>
-    private sealed class InlineDispatcher : IUiDispatcher
-    {
-        private readonly object _gate = new();
-        public bool HasThreadAccess => true;
-        public void Post(Action action) { lock (_gate) action(); }
-    }
-
     private readonly PortalFixture _fx;
     private readonly InlineDispatcher _ui = new();
     private readonly ServiceProvider _sp;

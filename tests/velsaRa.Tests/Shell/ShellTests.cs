@@ -2,6 +2,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using velsaRa.Application.Abstractions;
 using velsaRa.Application.Demo;
+using velsaRa.Infrastructure.Auth;
 using velsaRa.Presentation;
 using velsaRa.Presentation.Navigation;
 using velsaRa.Presentation.Services;
@@ -118,11 +119,14 @@ public sealed class ShellDemoTests(PortalFixture fixture) : IClassFixture<Portal
     [InlineData(true)]
     public async Task Demo_entry_turns_demo_mode_on_and_demo_logout_turns_it_off(bool sessionExpires)
     {
-        using var services = fixture.Services(ShellHost.Presentation);
+        var sessionFile = PortalFixture.SessionPath();
+        using var services = fixture.Services(s => ShellHost.Presentation(s.AddSingleton(new WebSessionStore(sessionFile))));
         var (shell, nav) = ShellHost.Open(services);
 
         services.GetRequiredService<LoginViewModel>().StartDemoCommand.Execute(null);
         Assert.True(DemoMode.IsActive);
+        // The demo session stays in memory: a restart starts at sign-in.
+        Assert.False(File.Exists(sessionFile));
         Assert.True(shell.IsDemo);
         Assert.True(shell.IsAuthenticated);
         Assert.Equal("dashboard", nav.CurrentRoute);
@@ -160,12 +164,6 @@ internal static class ShellHost
         var shell = services.GetRequiredService<ShellViewModel>();
         shell.NavigateToInitial();
         return (shell, (RecordingNavigation)services.GetRequiredService<INavigationService>());
-    }
-
-    private sealed class InlineDispatcher : IUiDispatcher
-    {
-        public bool HasThreadAccess => true;
-        public void Post(Action action) => action();
     }
 
     public sealed class RecordingNavigation : INavigationService

@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using velsaRa.Application.Abstractions;
+using velsaRa.Application.Demo;
 using velsaRa.Domain.Org;
 using velsaRa.Domain.Tokens;
 using velsaRa.Presentation.Services;
@@ -86,12 +87,12 @@ public sealed partial class SignViewModel
             }
 
             // The person's certificate list tells whether the token was issued for an organization;
-            // without it that cannot be known, so signing waits for a refresh.
+            // without it that cannot be known, so signing waits for a refresh. The demo card signs as the person.
             var org = TokenCertificateScope.Find(der, _certificates)?.Organization;
             var role = org is null ? null : RoleText(_orgList.FirstOrDefault(o => o.Etsi == org.Etsi)?.Role);
             var name = SubjectName(der);
             TokenSignerValue = org is null ? name : name + " — " + org.Name;
-            if (extrasFailed)
+            if (extrasFailed && !DemoMode.IsActive)
                 TokenSignerBlock = T("Sign_Token_ExtrasFailed");
             else if (org is not null && role is null)
                 TokenSignerBlock = ClaimedRoleMissingText;

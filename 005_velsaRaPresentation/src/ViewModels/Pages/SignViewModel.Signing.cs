@@ -205,7 +205,7 @@ public sealed partial class SignViewModel
 
     #region P6 finish, P7 registrations
 
-    /// <summary>Saves the signed PDF, registers it (kept for a retry when the portal does not take it) and records the signing.</summary>
+    /// <summary>Saves the signed PDF, registers it outside demo mode (kept for a retry when the portal does not take it) and records the signing.</summary>
     private async Task FinishAsync(PadesCompleted completed, Guid? sessionId, SignerChoice? org)
     {
         SavedPath = _store.Save(completed.Pdf, FileName);
@@ -222,7 +222,8 @@ public sealed partial class SignViewModel
 
         var registration = PdfSignatureRegistration.From(completed, sessionId, FileName, org?.OrgEtsi);
         // Registration is not cancelled with the signing: the file is already signed and saved.
-        var registered = await _digest.RegisterAsync(registration);
+        // Nothing of a demo session goes to the portal.
+        var registered = DemoMode.IsActive ? Result.Success() : await _digest.RegisterAsync(registration);
         if (registered.IsFailure)
         {
             _pending.Add(registration);
