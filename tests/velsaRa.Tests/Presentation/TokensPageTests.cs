@@ -191,9 +191,14 @@ public sealed class TokensPageTests : IClassFixture<PortalFixture>, IDisposable
         Do(() => Eid.InitPinConfirm = "4321");
         Assert.True(Eid.CanRunInit);
 
+        // Every change the format reports reaches the page on the UI thread (x:Bind sets the PIN boxes there).
+        var offUi = new List<string?>();
+        Eid.PropertyChanged += (_, e) => { if (!InlineDispatcher.Posting) lock (offUi) offUi.Add(e.PropertyName); };
         Do(() => Eid.RunInitCommand.Execute(null));
         await Until(() => Eid.ShowFormatDone && Eid.FormatDoneText == L.T("initDone"));
         await Until(() => Eid.ShowNoObjects);
+        Assert.Equal("", Eid.InitPin + Eid.InitPuk);
+        lock (offUi) Assert.Empty(offUi);
         Card.Login("4321");
     }
 

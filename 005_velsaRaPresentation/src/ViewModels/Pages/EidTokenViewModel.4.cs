@@ -195,19 +195,26 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             try
             {
                 await _tokens.InitializeAsync(serial, reader, label, pin, puk).ConfigureAwait(false);
-                // These run on the background thread and only after a successful initialize; a
-                // failure keeps the form open with its entries.
-                _showInitForm = false;
-                ClearInit();
-                // The certificate sheet later preselects the organisation this token was formatted for.
-                _formatChoice = serial is null ? null : (serial, org);
                 outcome = ActionState.Done(TokenMessages.T(_l10n, "initDone"));
             }
             catch (Exception ex) when (ex is not OutOfMemoryException)
             {
                 outcome = ActionState.Failed(TokenMessages.Message(_l10n, ex));
             }
-            _ui.Post(() => { _initState = outcome; Render(); });
+            _ui.Post(() =>
+            {
+                // These run on the UI thread and only after a successful initialize; a failure
+                // keeps the form open with its entries.
+                if (outcome.Kind == OpState.OutcomeOk)
+                {
+                    _showInitForm = false;
+                    ClearInit();
+                    // The certificate sheet later preselects the organisation this token was formatted for.
+                    _formatChoice = serial is null ? null : (serial, org);
+                }
+                _initState = outcome;
+                Render();
+            });
             await RefreshTokensAsync().ConfigureAwait(false);
         });
     }
