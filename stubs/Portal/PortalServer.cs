@@ -1,7 +1,6 @@
 // Stand-in for the eID portal (web backend, /api/v1/...). It is not the real portal: an ASP.NET Core
 // minimal API on 127.0.0.1 that serves the paths the desktop client calls, with its own CA, a key it
 // holds for the seeded person, and in-memory sessions. Sign-in and phone approvals are granted at once.
-// Contract: /work/notes/portal-api.md (routes and JSON). Start by hand: dotnet run --project stubs/Portal -- --urls http://127.0.0.1:5080
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;

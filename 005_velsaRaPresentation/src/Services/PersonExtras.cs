@@ -16,7 +16,8 @@ public sealed class PersonExtras : IDisposable
 
     public PersonExtras(ICitizenCertificateService certificates, IWebSessionStore sessions)
     {
-        (_certificates, _sessions) = (certificates, sessions);
+        _certificates = certificates;
+        _sessions = sessions;
         _sessions.Changed += OnSessionChanged;
     }
 

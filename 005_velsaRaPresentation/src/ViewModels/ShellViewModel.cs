@@ -49,7 +49,11 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
     public ShellViewModel(INavigationService navigation, IWebSessionStore sessions, ICitizenAuthService auth,
         ILocalizationService l10n, IUiDispatcher ui)
     {
-        (_navigation, _sessions, _auth, _l10n, _ui) = (navigation, sessions, auth, l10n, ui);
+        _navigation = navigation;
+        _sessions = sessions;
+        _auth = auth;
+        _l10n = l10n;
+        _ui = ui;
         _sessions.Changed += OnSessionChanged;
         DemoMode.Changed += OnDemoChanged;
         _l10n.CultureChanged += OnCultureChanged;

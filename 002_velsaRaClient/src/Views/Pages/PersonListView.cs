@@ -25,7 +25,9 @@ internal sealed class PersonListView<TRow>
 
     public PersonListView(Page page, PersonListViewModel<TRow> vm, string title, Func<TRow, UIElement> row)
     {
-        (_page, _vm, _row) = (page, vm, row);
+        _page = page;
+        _vm = vm;
+        _row = row;
         _failed = PageLayout.Text(vm.LoadFailedLabel, "SubtleSubtitleTextBlock");
         _empty = PageLayout.Text(vm.EmptyLabel, "SubtleSubtitleTextBlock");
 

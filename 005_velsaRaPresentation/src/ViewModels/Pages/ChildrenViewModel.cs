@@ -17,7 +17,8 @@ public sealed partial class ChildrenViewModel : ObservableObject, IDisposable
 
     public ChildrenViewModel(IGuardianService guardian, ILocalizationService l10n)
     {
-        (_guardian, _l10n) = (guardian, l10n);
+        _guardian = guardian;
+        _l10n = l10n;
         Subtitle = l10n.GetString("Child_Subtitle");
         LoadFailedTitle = l10n.GetString("Child_LoadFailed_Title");
         LoadFailedBody = l10n.GetString("Child_LoadFailed_Body");

@@ -33,7 +33,11 @@ public sealed partial class DashboardViewModel : ObservableObject, IDisposable
     public DashboardViewModel(IDashboardService dashboard, IDesktopActivityLog log, IWebSessionStore sessions,
         PersonExtras extras, ILocalizationService l10n)
     {
-        (_dashboard, _log, _sessions, _extras, _l10n) = (dashboard, log, sessions, extras, l10n);
+        _dashboard = dashboard;
+        _log = log;
+        _sessions = sessions;
+        _extras = extras;
+        _l10n = l10n;
         var name = _sessions.Current?.FullName;
         DisplayName = string.IsNullOrWhiteSpace(name) ? l10n.GetString("Common_User") : name;
         Initials = PersonTexts.Initials(name);

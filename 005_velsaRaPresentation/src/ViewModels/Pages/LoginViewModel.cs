@@ -22,7 +22,9 @@ public sealed partial class LoginViewModel : ObservableObject, IDisposable
 
     public LoginViewModel(ICitizenAuthService auth, IWebSessionStore sessions, ILocalizationService l10n)
     {
-        (_auth, _sessions, _l10n) = (auth, sessions, l10n);
+        _auth = auth;
+        _sessions = sessions;
+        _l10n = l10n;
         _l10n.CultureChanged += OnCultureChanged;
         RefreshTexts();
     }

@@ -24,7 +24,10 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
 
     public SettingsViewModel(ILocalizationService l10n, IThemeService theme, IEsignPreferences esign, IEsignBridgeService bridge)
     {
-        (_l10n, _theme, _esign, _bridge) = (l10n, theme, esign, bridge);
+        _l10n = l10n;
+        _theme = theme;
+        _esign = esign;
+        _bridge = bridge;
         AvailableLanguages = [.. new[] { "mn", "en" }.Select(k => new SettingsChoice(k, l10n.GetString("Settings_Language_" + k)))];
         AvailableThemes = [.. Enum.GetNames<AppTheme>().Select(k => new SettingsChoice(k, l10n.GetString("Settings_Theme_" + k)))];
         _l10n.CultureChanged += OnCultureChanged;

@@ -14,7 +14,7 @@ public sealed partial class SignViewModel
     /// <summary>Error messages of the token itself, shown beside the PIN box rather than as a failed signing.</summary>
     private static readonly HashSet<string> PinErrors = ["pin_incorrect", "pin_locked", "pin_required", "not_logged_in"];
 
-    #region P4 sign on the phone
+    #region Phone signing
 
     /// <summary>
     /// Prepares the PDF for the person's remote signing certificate, sends its digest to the portal,
@@ -134,7 +134,7 @@ public sealed partial class SignViewModel
 
     #endregion
 
-    #region P5 sign with the token
+    #region Token signing
 
     /// <summary>
     /// Opens the token with the PIN typed for this one signature, signs the PDF on it (on behalf of
@@ -203,7 +203,7 @@ public sealed partial class SignViewModel
 
     #endregion
 
-    #region P6 finish, P7 registrations
+    #region Finishing and registrations
 
     /// <summary>Saves the signed PDF, registers it outside demo mode (kept for a retry when the portal does not take it) and records the signing.</summary>
     private async Task FinishAsync(PadesCompleted completed, Guid? sessionId, SignerChoice? org)

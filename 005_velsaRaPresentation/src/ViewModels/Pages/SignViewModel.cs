@@ -55,8 +55,19 @@ public sealed partial class SignViewModel : ObservableObject, IDisposable
         IDesktopActivityLog activity, PendingRegistrations pending, IOptions<velsaRaOptions> options,
         IUiDispatcher ui, INavigationService? navigation = null)
     {
-        (_l10n, Placement, _pades, _digest, _store, _certs, _orgs) = (l10n, placement, pades, digest, store, certs, orgs);
-        (_sessions, _tokens, _tokenSigner, _activity, _pending, _navigation) = (sessions, tokens, tokenSigner, activity, pending, navigation);
+        _l10n = l10n;
+        Placement = placement;
+        _pades = pades;
+        _digest = digest;
+        _store = store;
+        _certs = certs;
+        _orgs = orgs;
+        _sessions = sessions;
+        _tokens = tokens;
+        _tokenSigner = tokenSigner;
+        _activity = activity;
+        _pending = pending;
+        _navigation = navigation;
         DownloadsUri = Uri.TryCreate(options.Value.Backend.BaseUrl, UriKind.Absolute, out var portal)
             ? new Uri(portal, "/download") : null;
 
@@ -199,7 +210,7 @@ public sealed partial class SignViewModel : ObservableObject, IDisposable
 
     #endregion
 
-    #region P1 choose a file, P6 after signing
+    #region File and outcome
 
     /// <summary>Takes the picked PDF; one past <see cref="PdfSigning.MaxPdfBytes"/> or without a PDF header is rejected.</summary>
     public void Select(byte[] pdf, string fileName)
