@@ -1,6 +1,5 @@
 // Stand-in for the eID portal's certificate authority (stubs/Portal): an in-memory ECDSA P-256 CA
-// that issues certificates for the public keys in the CSRs it receives and publishes its CRL.
-using System.Numerics;
+// that issues certificates for the public keys in the CSRs it receives.
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -13,9 +12,6 @@ public sealed class PortalCa : IDisposable
     public const string CrlUrl = "http://crl.issuer.example/crl/ca";
 
     private readonly ECDsa _key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-    private readonly object _gate = new();
-    private readonly List<byte[]> _revoked = [];
-    private BigInteger _crlNumber;
 
     public PortalCa()
     {
@@ -42,23 +38,6 @@ public sealed class PortalCa : IDisposable
         serial[0] = (byte)(serial[0] & 0x7F | 0x10);
         var now = DateTimeOffset.UtcNow;
         return req.Create(Certificate.SubjectName, X509SignatureGenerator.CreateForECDsa(_key), now.AddMinutes(-5), now + lifetime, serial);
-    }
-
-    public void Revoke(X509Certificate2 cert)
-    {
-        lock (_gate) _revoked.Add(cert.SerialNumberBytes.ToArray());
-    }
-
-    /// <summary>A fresh DER CRL of everything revoked so far, valid for a day.</summary>
-    public byte[] Crl()
-    {
-        var builder = new CertificateRevocationListBuilder();
-        lock (_gate)
-        {
-            foreach (var serial in _revoked) builder.AddEntry(serial);
-            _crlNumber++;
-            return builder.Build(Certificate, _crlNumber, DateTimeOffset.UtcNow.AddDays(1), HashAlgorithmName.SHA256);
-        }
     }
 
     public void Dispose()

@@ -171,9 +171,6 @@ public sealed class PortalServer : IAsyncDisposable
 
         MapEnrollment(app, s, SignedIn);
         MapDigest(app, s, SignedIn);
-
-        app.MapGet("/crl/ca", () => Results.Bytes(s.Ca.Crl(), "application/pkix-crl"));
-        app.MapGet("/ca.pem", () => Results.Text(s.Ca.CertificatePem, "application/x-pem-file"));
     }
 
     // --- token certificate enrollment: cert/start (dry run or real) → cert/status → cert/result ---
@@ -235,10 +232,7 @@ public sealed class PortalServer : IAsyncDisposable
                 {
                     // Approved on the phone at once: issue both certificates for the CSRs' own keys.
                     foreach (var old in s.Issued.Where(i => i.IsToken && !i.IsRevoked && i.OnBehalfOf == e.OnBehalfOf))
-                    {
                         old.IsRevoked = true;
-                        s.Ca.Revoke(old.Certificate);
-                    }
                     var subject = s.Subject(e.OnBehalfOf);
                     var life = TimeSpan.FromDays(365 * 3);
                     e.IssuedAuth = new IssuedCertificate(s.Ca.Issue(e.Auth.PublicKey, subject, X509KeyUsageFlags.DigitalSignature, life), "AUTH", e.TokenSerial ?? "", e.OnBehalfOf);

@@ -7,11 +7,7 @@ public enum TokenBackend
 }
 
 /// <summary>What a token's flags say it has set up.</summary>
-public sealed record TokenCapabilities(
-    bool SoPinInitialized,
-    bool UserPinInitialized = false,
-    bool LoginRequired = true,
-    bool ProtectedAuthenticationPath = false);
+public sealed record TokenCapabilities(bool SoPinInitialized);
 
 /// <summary>A token found in a slot: its provider-scoped <see cref="Id"/> and the token info fields.</summary>
 public sealed record TokenInfo(
@@ -57,7 +53,6 @@ public enum SigningAlg
 {
     Ecdsa256Raw,
     PreHashed,
-    EcdsaP384Sha256Raw,
     RsaPkcs1Sha256,
 }
 

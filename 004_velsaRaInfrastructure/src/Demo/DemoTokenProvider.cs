@@ -28,7 +28,7 @@ public sealed class DemoTokenProvider : ICryptoTokenProvider
     public bool IsAvailable => true;
 
     private TokenInfo Info => new(DemoToken.Serial, _token.Label, "EnterSafe (demo)", "PKCS#15 emulated",
-        DemoToken.Serial, DemoToken.Reader, new TokenCapabilities(true, true));
+        DemoToken.Serial, DemoToken.Reader, new TokenCapabilities(true));
 
     public Task<Result<IReadOnlyList<TokenInfo>>> ListTokensAsync(CancellationToken ct = default)
         => Task.FromResult(Result<IReadOnlyList<TokenInfo>>.Success([Info]));

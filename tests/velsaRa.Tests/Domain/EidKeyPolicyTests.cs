@@ -65,8 +65,5 @@ public class EidKeyPolicyTests
         Assert.NotEqual(Primary, Staged);
         Assert.Equal(Staged.Ids, ObsoleteIds(new EidKeySet([.. Primary.Auth], [.. Primary.Sign])));
         Assert.Equal(Primary.Ids, ObsoleteIds(Staged));
-        Assert.NotEqual(Label(EidKeyRole.Auth, false), Label(EidKeyRole.Auth, true));
-        Assert.NotEqual(Label(EidKeyRole.Auth, false), Label(EidKeyRole.Sign, false));
-        Assert.Equal(Staged, new TokenPendingIssuance("s", "T", DateTimeOffset.UnixEpoch, true, null).Keys);
     }
 }

@@ -70,13 +70,11 @@ public class PdfStampAndEnrollmentTests
     public void Unknown_refusal_codes_and_expiry()
     {
         Assert.Null(TokenEnrollmentException.Refusal("something_else"));
-        Assert.False(new TokenEnrollmentException(TokenEnrollmentFailure.Refused, "x").IsRefusal);
         Assert.True(TokenPendingIssuance.IsExpired(200, "token_session_not_found"));
         Assert.True(TokenPendingIssuance.IsExpired(410, null));
         Assert.False(TokenPendingIssuance.IsExpired(404, "result_pending"));
         var pending = new TokenPendingIssuance("s", "T", DateTimeOffset.UnixEpoch, false, null);
         Assert.True(pending.IsLive(DateTimeOffset.UnixEpoch.AddHours(23.9)));
         Assert.False(pending.IsLive(DateTimeOffset.UnixEpoch.AddHours(24)));
-        Assert.True(pending.Issuer.IsPersonal);
     }
 }

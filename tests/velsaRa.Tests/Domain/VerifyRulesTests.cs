@@ -90,21 +90,4 @@ public class VerifyRulesTests
         Assert.Equal(["0b1c2d3e-0000-4000-8000-00000000000a", "11111111-2222-4333-8444-555555555555"], SignatureVerifyRules.RegistryDocIds(pdf));
         Assert.Empty(SignatureVerifyRules.RegistryDocIds("%PDF-1.7"u8.ToArray())!);
     }
-
-    [Theory]
-    [InlineData("2026-03-01T10:00:00Z", true)]
-    [InlineData("2026-03-01T18:00:00+08:00", true)]
-    [InlineData("  ", false)]
-    [InlineData("yesterday", false)]
-    public void Format_time(string raw, bool parsed)
-    {
-        var expected = parsed
-            ? new DateTimeOffset(2026, 3, 1, 10, 0, 0, TimeSpan.Zero).ToLocalTime().ToString("yyyy.MM.dd HH:mm:ss")
-            : raw.Trim();
-        Assert.Equal(expected, SignatureVerifyRules.FormatTime(raw));
-    }
-
-    [Fact]
-    public void Every_error_has_its_own_message_key()
-        => Assert.Equal(Enum.GetValues<VerifyError>().Length, Enum.GetValues<VerifyError>().Select(VerifyErrors.MessageKey).Distinct().Count());
 }

@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
@@ -18,15 +16,6 @@ namespace velsaRa.Tests.Esign;
 
 public class EsignBridgeTests
 {
-    private static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
-
     /// <summary>Connects as a page would; the one text message the bridge sends, or null when it closes without one.</summary>
     private static async Task<string?> ReceiveAsync(int port)
     {
@@ -41,7 +30,7 @@ public class EsignBridgeTests
     [Fact]
     public async Task Bridge_serves_the_signed_in_identity_on_loopback_until_sign_out_and_stops_with_the_host()
     {
-        var port = FreePort();
+        var port = Loopback.FreePort();
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["velsaRa:Backend:BaseUrl"] = "http://127.0.0.1:9/",

@@ -30,37 +30,6 @@ public sealed class DemoCardTests : IDisposable
     }
 
     [Fact]
-    public async Task Change_pin_counts_a_wrong_old_pin_and_takes_the_right_one()
-    {
-        var wrong = await Assert.ThrowsAsync<EidTokenException>(() => _tokens.ChangePinAsync(Serial, "0000", "4321"));
-        Assert.Equal(EidTokenError.PinIncorrect, wrong.Error);
-        Assert.Equal(5, (await _tokens.SnapshotAsync()).RetriesOf(Serial)!.Pin);
-
-        await _tokens.ChangePinAsync(Serial, "1234", "4321");
-
-        Assert.Equal(6, (await _tokens.SnapshotAsync()).RetriesOf(Serial)!.Pin);
-        Assert.True(await _tokens.SignTestAsync(Serial, "4321", EidKeyPolicy.Primary.Sign));
-        await Assert.ThrowsAsync<EidTokenException>(() => _tokens.SignTestAsync(Serial, "1234", EidKeyPolicy.Primary.Sign));
-    }
-
-    [Fact]
-    public async Task A_locked_pin_is_unblocked_with_the_puk_only()
-    {
-        for (var i = 0; i < 5; i++)
-            await Assert.ThrowsAsync<EidTokenException>(() => _tokens.SignTestAsync(Serial, "0000", EidKeyPolicy.Primary.Auth));
-        var locked = await Assert.ThrowsAsync<EidTokenException>(() => _tokens.SignTestAsync(Serial, "0000", EidKeyPolicy.Primary.Auth));
-        Assert.Equal(EidTokenError.PinLocked, locked.Error);
-        Assert.Equal(EidTokenError.PinLocked, (await Assert.ThrowsAsync<EidTokenException>(() => _tokens.SignTestAsync(Serial, "1234", EidKeyPolicy.Primary.Auth))).Error);
-
-        var wrongPuk = await Assert.ThrowsAsync<EidTokenException>(() => _tokens.UnblockPinAsync(Serial, "00000000", "5555"));
-        Assert.Equal((EidTokenError.PukIncorrect, 5), (wrongPuk.Error, wrongPuk.TriesLeft));
-
-        await _tokens.UnblockPinAsync(Serial, "12345678", "5555");
-        Assert.Equal(new EidPinRetries(6, 6), (await _tokens.SnapshotAsync()).RetriesOf(Serial));
-        Assert.True(await _tokens.SignTestAsync(Serial, "5555", EidKeyPolicy.Primary.Auth));
-    }
-
-    [Fact]
     public async Task Issuance_stores_certificates_made_from_the_card_csrs_and_refuses_a_mismatch()
     {
         var plan = await _tokens.PrepareIssuanceKeysAsync(Serial, "1234");

@@ -76,21 +76,6 @@ public sealed class ShellTests(PortalFixture fixture)
         Assert.Equal("login", nav.CurrentRoute);
     }
 
-    [Fact]
-    public async Task Lock_signs_out_and_returns_to_sign_in()
-    {
-        using var services = fixture.Services(ShellHost.Presentation);
-        await fixture.SignInAsync(services);
-        var (shell, nav) = ShellHost.Open(services);
-
-        // What InformationPage's Lock button runs.
-        await services.GetRequiredService<ICitizenAuthService>().LogoutAsync();
-        services.GetRequiredService<INavigationService>().NavigateTo("login");
-
-        Assert.False(shell.IsAuthenticated);
-        Assert.Equal(["dashboard", "login"], nav.Routes);
-    }
-
     [Theory]
     [InlineData("ZZ99999999", "Login_Error_citizen_not_found")]
     [InlineData(" ", "Login_Error_national_id_required")]

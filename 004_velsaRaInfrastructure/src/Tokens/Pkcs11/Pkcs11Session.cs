@@ -69,9 +69,8 @@ internal sealed class Pkcs11Session : ITokenSession
             : Result<byte[]>.Failure(ApiError.NotFound("certificate_not_found")));
 
     /// <summary>
-    /// <see cref="SigningAlg.Ecdsa256Raw"/> and <see cref="SigningAlg.EcdsaP384Sha256Raw"/> hash the
-    /// data with SHA-256; <see cref="SigningAlg.PreHashed"/> and <see cref="SigningAlg.RsaPkcs1Sha256"/>
-    /// take a 32-byte SHA-256 digest. EC signatures come back as raw r‖s.
+    /// <see cref="SigningAlg.Ecdsa256Raw"/> hashes the data with SHA-256; <see cref="SigningAlg.PreHashed"/>
+    /// and <see cref="SigningAlg.RsaPkcs1Sha256"/> take a 32-byte SHA-256 digest. EC signatures come back as raw r‖s.
     /// </summary>
     public Task<Result<byte[]>> SignAsync(string keyId, byte[] data, SigningAlg algorithm, CancellationToken ct = default) => Get(() =>
     {
@@ -81,7 +80,7 @@ internal sealed class Pkcs11Session : ITokenSession
         var ec = a[0].GetValueAsUlong() == (ulong)CKK.CKK_EC;
         (CKM Mechanism, byte[] Input)? plan = (algorithm, ec) switch
         {
-            (SigningAlg.Ecdsa256Raw or SigningAlg.EcdsaP384Sha256Raw, true) => (CKM.CKM_ECDSA, SHA256.HashData(data)),
+            (SigningAlg.Ecdsa256Raw, true) => (CKM.CKM_ECDSA, SHA256.HashData(data)),
             (SigningAlg.PreHashed, true) when data.Length == 32 => (CKM.CKM_ECDSA, data),
             (SigningAlg.PreHashed or SigningAlg.RsaPkcs1Sha256, false) when data.Length == 32 => (CKM.CKM_RSA_PKCS, [.. Sha256DigestInfo, .. data]),
             _ => null,

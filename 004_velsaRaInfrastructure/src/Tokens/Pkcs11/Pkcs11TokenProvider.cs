@@ -215,7 +215,7 @@ public sealed class Pkcs11TokenProvider : ICryptoTokenProvider, IDisposable
             Trim(t.Model),
             Trim(t.SerialNumber),
             Trim(slot.GetSlotInfo().SlotDescription),
-            new TokenCapabilities(flags.TokenInitialized, flags.UserPinInitialized, flags.LoginRequired, flags.ProtectedAuthenticationPath));
+            new TokenCapabilities(flags.TokenInitialized));
     }
 
     internal static string Trim(string? value) => (value ?? string.Empty).Trim(' ', '\0');
