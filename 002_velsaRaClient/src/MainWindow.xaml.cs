@@ -85,11 +85,14 @@ public sealed partial class MainWindow : Window, IDisposable
         RootLayout.KeyboardAccelerators.Add(settingsAccelerator);
 
         // The page title and selected-item highlight depend on the current route, so every
-        // navigation rebuilds the shell.
-        _navigation.Navigated += (_, __) =>
+        // navigation rebuilds the shell. The service outlives this window, so the handler is
+        // detached on close.
+        EventHandler<string> onNavigated = (_, __) =>
         {
             RefreshShell();
         };
+        _navigation.Navigated += onNavigated;
+        Closed += (_, __) => _navigation.Navigated -= onNavigated;
 
         // The view model lives in the service container beyond this window, so the handler is
         // detached on close.
@@ -153,6 +156,9 @@ public sealed partial class MainWindow : Window, IDisposable
         // language.
         DispatcherQueue.TryEnqueue(() =>
         {
+            RootLayout.FlowDirection = culture.TextInfo.IsRightToLeft
+                ? FlowDirection.RightToLeft
+                : FlowDirection.LeftToRight;
             RefreshShell();
             _navigation.ReloadCurrent();
         });

@@ -2,13 +2,14 @@ using velsaRa.Client.Views.Pages;
 using velsaRa.Presentation.Navigation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Animation;
+using Microsoft.UI.Xaml.Navigation;
 
 namespace velsaRa.Client.Navigation;
 
 /// <summary>
 /// Frame-based INavigationService: routing-key -> page type map plus a
 /// current-route tracker (the Frame alone cannot say which route it holds)
-/// and a GoBack that updates the tracker from the new page type.
+/// and a GoBack that updates the tracker from the entry it returns to.
 /// </summary>
 public sealed class NavigationService : INavigationService
 {
@@ -38,6 +39,7 @@ public sealed class NavigationService : INavigationService
 
     private Frame? _frame;
     private string? _currentRoute;
+    private object? _currentParameter;
 
     /// <inheritdoc />
     public bool CanGoBack => _frame?.CanGoBack ?? false;
@@ -74,6 +76,7 @@ public sealed class NavigationService : INavigationService
         if (navigated)
         {
             _currentRoute = routeKey;
+            _currentParameter = parameter ?? routeKey;
             this.Navigated?.Invoke(this, routeKey);
         }
 
@@ -90,10 +93,12 @@ public sealed class NavigationService : INavigationService
             return;
         }
 
-        // Navigates again, bypassing the same-route check, so the page is rebuilt in the new
-        // language; clearing the back stack afterwards drops the old entry.
-        _frame.Navigate(pageType, _currentRoute, new SuppressNavigationTransitionInfo());
-        _frame.BackStack.Clear();
+        // Navigates again with the page's own parameter, bypassing the same-route check, so the page
+        // is rebuilt in the new language; the old entry this pushes onto the back stack is dropped.
+        if (_frame.Navigate(pageType, _currentParameter ?? _currentRoute, new SuppressNavigationTransitionInfo()))
+        {
+            _frame.BackStack.RemoveAt(_frame.BackStack.Count - 1);
+        }
     }
 
     /// <inheritdoc />
@@ -104,15 +109,19 @@ public sealed class NavigationService : INavigationService
             return false;
         }
 
+        PageStackEntry entry = _frame.BackStack[_frame.BackStack.Count - 1];
         _frame.GoBack();
 
-        // Reverse lookup by page type takes the first matching key, so going back to
-        // InformationPage reports "support" whatever key was used to reach it; an unmapped page
-        // leaves the current route unchanged.
-        string? route = _routes.FirstOrDefault(kvp => kvp.Value == _frame.SourcePageType).Key;
+        // The entry gone back to names its route when it was opened with its route key (several
+        // keys share InformationPage); otherwise the first key mapped to its page type is taken. An
+        // unmapped page leaves the current route unchanged.
+        string? route = entry.Parameter is string key && _routes.TryGetValue(key, out var keyType) && keyType == entry.SourcePageType
+            ? key
+            : _routes.FirstOrDefault(kvp => kvp.Value == _frame.SourcePageType).Key;
         if (route is not null)
         {
             _currentRoute = route;
+            _currentParameter = entry.Parameter;
             this.Navigated?.Invoke(this, route);
         }
 

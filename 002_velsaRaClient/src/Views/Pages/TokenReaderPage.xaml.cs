@@ -266,7 +266,12 @@ public sealed partial class TokenReaderPage : Page, IDisposable
                     await dialog.ShowAsync();
                 };
                 var save = new Button { Content = L("Reader_SavePem") };
-                save.Click += async (_, _) => await SavePemAsync(der, serial);
+                save.Click += async (_, _) =>
+                {
+                    // A file that can't be written shows an error instead of escaping the handler.
+                    try { await SavePemAsync(der, serial); }
+                    catch (Exception) { ShowError(L("Token_Error_Generic")); }
+                };
                 actions.Children.Add(details);
                 actions.Children.Add(save);
 

@@ -220,7 +220,7 @@ namespace velsaRa.Client.Views.Pages
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2604")]
         [global::System.Diagnostics.DebuggerNonUserCode]
         [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.IDataTemplateExtension")]
-        [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.velsaRa_ClientVtableClasses.velsaRa_Client_Views_Pages_TokensPage_TokensPage_obj219_BindingsWinRTTypeDetails))]
+        [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.velsaRa_ClientVtableClasses.velsaRa_Client_Views_Pages_TokensPage_TokensPage_obj180_BindingsWinRTTypeDetails))]
         private class TokensPage_obj180_Bindings: global::Microsoft.UI.Xaml.IDataTemplateExtension, global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent, global::Microsoft.UI.Xaml.Markup.IComponentConnector, global::velsaRa.Client.Views.Pages.TokensPage.ITokensPage_Bindings
         {
             private global::velsaRa.Presentation.ViewModels.Pages.IssueStepRow dataRoot;

@@ -6,14 +6,14 @@ namespace velsaRa.Client.Views.Pages
     /// TokensPage
     /// </summary>
     [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.IUIElementOverrides")]
-    [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.velsaRa_ClientVtableClasses.velsaRa_Client_Views_Pages_DashboardPageWinRTTypeDetails))]
+    [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.velsaRa_ClientVtableClasses.velsaRa_Client_Views_Pages_TokensPageWinRTTypeDetails))]
     public sealed partial class TokensPage : global::Microsoft.UI.Xaml.Controls.Page, global::Microsoft.UI.Xaml.Markup.IComponentConnector
     {
 
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2604")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.Markup.IComponentConnector")]
-        [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.velsaRa_ClientVtableClasses.velsaRa_Client_Controls_AppCard_AppCard_obj1_BindingsWinRTTypeDetails))]
+        [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.velsaRa_ClientVtableClasses.velsaRa_Client_Views_Pages_TokensPage_TokensPage_obj1_BindingsWinRTTypeDetails))]
         private partial class TokensPage_obj1_Bindings :
             global::Microsoft.UI.Xaml.Markup.IComponentConnector,
             ITokensPage_Bindings
