@@ -66,6 +66,10 @@ public class TokenCertificateTests
         var broken = EidTokenCertificate.Parse(new EidTokenObject(EidObjectKind.Certificate, [2], "lbl", "", [1, 2]), new HashSet<string>())!;
         Assert.Equal(("lbl", false), (broken.Subject, broken.IsValid(DateTimeOffset.UtcNow)));
         Assert.Null(EidTokenCertificate.Parse(new EidTokenObject(EidObjectKind.PublicKey, [1], "l", "EC", der), new HashSet<string>()));
+        // The platform's serial is hex already: digits-only hex stays as it is.
+        var digits = SelfSigned("CN=x", [0x12, 0x34]);
+        Assert.Equal("1234", CertificateSerial.OfCertificate(digits));
+        Assert.True(EidTokenCertificate.Parse(new EidTokenObject(EidObjectKind.Certificate, [3], "l", "", digits), new HashSet<string> { "1234" })!.Revoked);
     }
 
     [Fact]

@@ -77,8 +77,9 @@ public sealed record EidTokenCertificate(
             }
 
             // The revocation lookup uses this hex form, so revokedSerials must hold serials
-            // written the same way. A dash stands in when no hex form is produced.
-            var serialHex = CertificateSerial.Hex(cert.SerialNumber) ?? "—";
+            // written the same way. It is taken from the serial's bytes, as the platform's hex text
+            // would be read as decimal when it holds digits only.
+            var serialHex = TokenRevocation.Hex(cert.SerialNumberBytes.Span);
             return new EidTokenCertificate(
                 obj.Id,
                 der,

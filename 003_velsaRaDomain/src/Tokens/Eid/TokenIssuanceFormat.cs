@@ -47,7 +47,8 @@ public static class CertificateSerial
         try
         {
             using var certificate = new X509Certificate2(der);
-            return Hex(certificate.SerialNumber);
+            // The serial's bytes, not its hex text, which a digits-only serial would have read as decimal.
+            return TokenRevocation.Hex(certificate.SerialNumberBytes.Span);
         }
         catch (CryptographicException) { return null; }
     }
