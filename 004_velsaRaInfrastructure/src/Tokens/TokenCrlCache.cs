@@ -108,7 +108,8 @@ public sealed class TokenCrlCache : ITokenRevocationService
             if (serials is null) this._logger.LogWarning("CRL {Url} did not verify (signature / issuer / nextUpdate)", url);
             return serials;
         }
-        catch (Exception ex) when (ex is HttpRequestException or OperationCanceledException)
+        // The caller's own cancellation propagates; only the time limit counts as unreachable.
+        catch (Exception ex) when (ex is HttpRequestException || (ex is OperationCanceledException && !ct.IsCancellationRequested))
         {
             this._logger.LogInformation(ex, "CRL {Url} not reachable", url);
             return null;

@@ -74,8 +74,9 @@ internal sealed class PcscCardChannel : ICardChannel, IDisposable
 
         var response = TransmitOnce(apdu);
 
-        // 61xx: the card has more — issue GET RESPONSE until the tail is delivered.
-        if (response.Length != 2 || response[0] != 0x61)
+        // 61xx, alone or after data: the card has more — issue GET RESPONSE until the tail is
+        // delivered.
+        if (response.Length < 2 || response[^2] != 0x61)
         {
             return response;
         }

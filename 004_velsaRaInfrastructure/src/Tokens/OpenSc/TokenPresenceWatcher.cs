@@ -14,6 +14,8 @@ public sealed class TokenPresenceWatcher : ITokenPresenceWatcher, IDisposable
     private EventHandler? _changed;
     private Timer? _timer;
     private string _last = string.Empty;
+    private long _ticks;
+    private long _lastTick;
 
     public TokenPresenceWatcher()
         : this(() => PcscCards.List().Select(c => $"{c.ReaderName}|{Convert.ToHexString(c.Atr)}").ToList())
@@ -63,11 +65,20 @@ public sealed class TokenPresenceWatcher : ITokenPresenceWatcher, IDisposable
     internal void Tick()
     {
         // The probe runs outside the lock so a slow reader scan does not block subscribe or
-        // unsubscribe.
+        // unsubscribe. Ticks are numbered before their scan, as two can overlap when a scan takes
+        // longer than the period.
+        var tick = Interlocked.Increment(ref _ticks);
         var now = Snapshot();
         EventHandler? handler;
         lock (_gate)
         {
+            // A scan that began before the last one checked is older, so it is dropped.
+            if (tick < _lastTick)
+            {
+                return;
+            }
+
+            _lastTick = tick;
             if (now == _last)
             {
                 return;
