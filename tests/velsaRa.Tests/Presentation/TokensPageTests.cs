@@ -123,6 +123,10 @@ public sealed class TokensPageTests : IClassFixture<PortalFixture>, IDisposable
         Assert.False(Eid.CanChange);
         Do(() => { Eid.NewPin = "9876"; Eid.NewPinConfirm = "9875"; });
         Assert.False(Eid.CanChange);
+        // The command itself refuses an unconfirmed PIN, as a key press can reach it past the button.
+        Do(() => Eid.RunChangeCommand.Execute(null));
+        Assert.False(Eid.IsChangeRunning);
+        Assert.Equal("9876", Eid.NewPin);
         Do(() => Eid.NewPinConfirm = "9876");
         Assert.True(Eid.CanChange);
 

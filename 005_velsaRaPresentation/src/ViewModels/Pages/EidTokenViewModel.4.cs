@@ -61,10 +61,13 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
     {
         var token = SheetToken;
         if (token == null) return;
+        // As for unblock, the new PIN is checked against the card's digit range and its
+        // confirmation; an empty old PIN or a run already in progress ignores the click.
+        if (OldPin.Length == 0 || !ValidDigits(NewPin, PinRange(token))
+            || NewPin != NewPinConfirm || _changeState.IsRunning)
+            return;
         var old = OldPin;
         var fresh = NewPin;
-        // Unlike unblock, the change path does no digit-range, confirmation or in-progress check
-        // here.
         OldPin = NewPin = NewPinConfirm = string.Empty;
         _changeState = ActionState.Running;
         Render();
