@@ -177,10 +177,10 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         var reader = token == null ? SheetBlankReader : null;
         if (token == null && reader == null) return;
         // PinRange receives a null token for blank readers, and the same range applies to both PIN
-        // and PUK.
+        // and PUK. A format already in progress ignores the click.
         var range = PinRange(token);
         if (!ValidDigits(InitPin, range) || InitPin != InitPinConfirm
-            || !ValidDigits(InitPuk, range) || InitPuk != InitPukConfirm) return;
+            || !ValidDigits(InitPuk, range) || InitPuk != InitPukConfirm || _initState.IsRunning) return;
         // The label follows the rule of the issuer the card is formatted for.
         var serial = token?.Serial;
         // Label and organization are taken on the UI thread before the task starts, so later
