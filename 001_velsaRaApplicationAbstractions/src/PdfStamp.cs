@@ -20,7 +20,7 @@ public static class PdfStamp
         {
             var result = pades.SuggestPlacement(pdf, shape with { Page = page });
             if (result.IsSuccess) return Result<PadesSuggestion?>.Success(result.Value);
-            if (result.Error.Message != "REQUEST_INVALID") return Result<PadesSuggestion?>.Failure(result.Error);
+            if (result.Error.Message != PadesErrors.RequestInvalid) return Result<PadesSuggestion?>.Failure(result.Error);
         }
         return Result<PadesSuggestion?>.Success(null);
     }
@@ -46,7 +46,7 @@ public static class PdfStamp
         foreach (var shape in new[] { Preferred, Narrow })
         {
             var result = pades.Prepare(pdf, options with { Appearance = shape });
-            if (result.IsSuccess || result.Error.Message != "REQUEST_INVALID") return result;
+            if (result.IsSuccess || result.Error.Message != PadesErrors.RequestInvalid) return result;
         }
         // When neither shape is accepted, the PDF is prepared with no visible stamp.
         return pades.Prepare(pdf, options with { Appearance = null });
