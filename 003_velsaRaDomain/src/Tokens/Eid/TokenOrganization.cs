@@ -1,26 +1,6 @@
-using System.Text.Json;
-
 namespace velsaRa.Domain.Tokens.Eid;
 
-public sealed record PersonName(string Surname = null, string GivenName = null)
-{
-    public static PersonName FromPortalPollName(string name)
-    {
-        // Splits on any whitespace; the first word is the surname and the rest form the given
-        // name. Fewer than two words gives an empty name.
-        string[] parts = (name ?? string.Empty).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-        return parts.Length >= 2 ? new PersonName(parts[0], string.Join(' ', parts.Skip(1))) : new PersonName();
-    }
-}
-
-public sealed record TokenIssuer(TokenOrganization Organization)
-{
-    /// <summary>
-    /// A null organization marks a personal issuer; IsPersonal relies on this.
-    /// </summary>
-    public static readonly TokenIssuer Personal = new((TokenOrganization)null);
-
-    public bool IsPersonal => this.Organization == null;
-
-    public static TokenIssuer For(TokenOrganization org) => new(org);
-}
+/// <summary>
+/// Etsi is the identifier compared in LabelIssuer; Name is the text shown on the token.
+/// </summary>
+public sealed record TokenOrganization(string Etsi, string Name);
