@@ -69,15 +69,15 @@ public static class VerifyCertStatuses
     /// Checks run in a fixed order, and the first match wins. For example, a certificate listed as
     /// both "revoked" and "expired" reports Revoked. Problems must not be null.
     /// </summary>
-    public static VerifyCertStatus Of(PdfVerifySignature s)
+    public static VerifyCertStatus Of(PdfVerifySignature signature)
     {
         // With no certificate there is nothing to judge, so the problem list is not read.
-        if (s.Certificate == null)
+        if (signature.Certificate == null)
         {
             return VerifyCertStatus.Unknown;
         }
 
-        var problems = s.Problems;
+        var problems = signature.Problems;
         if (problems.Contains("revoked"))
         {
             return VerifyCertStatus.Revoked;
@@ -92,7 +92,7 @@ public static class VerifyCertStatuses
         }
         // A chain not marked trusted counts as Untrusted even when "untrusted_chain" is absent.
         // This check comes before revoked_after_signing, so Untrusted outranks it.
-        if (problems.Contains("untrusted_chain") || !s.ChainTrusted)
+        if (problems.Contains("untrusted_chain") || !signature.ChainTrusted)
         {
             return VerifyCertStatus.Untrusted;
         }
@@ -106,7 +106,7 @@ public static class VerifyCertStatuses
         }
         // Good needs an explicit "good" revocation status. A missing revocation, a null status or
         // any other text gives Unknown.
-        if (s.Certificate.Revocation?.Status != "good")
+        if (signature.Certificate.Revocation?.Status != "good")
         {
             return VerifyCertStatus.Unknown;
         }

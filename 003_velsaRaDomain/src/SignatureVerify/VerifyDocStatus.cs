@@ -20,16 +20,16 @@ public sealed record VerifyDocStatus(VerifyDocState State, int LaterSignatures)
     /// validator says only signatures were added, Modified when it says otherwise, and Broken
     /// when it cannot tell.
     /// </summary>
-    public static VerifyDocStatus Of(PdfVerifySignature s)
+    public static VerifyDocStatus Of(PdfVerifySignature signature)
     {
-        ArgumentNullException.ThrowIfNull(s);
-        var later = Math.Max(0, s.LaterSignatures ?? 0);
-        var problems = s.Problems ?? [];
+        ArgumentNullException.ThrowIfNull(signature);
+        var later = Math.Max(0, signature.LaterSignatures ?? 0);
+        var problems = signature.Problems ?? [];
         if (problems.Contains("signature_invalid") || problems.Contains("digest_mismatch"))
             return new(VerifyDocState.Broken, later);
-        if (s.CoversWholeDocument)
+        if (signature.CoversWholeDocument)
             return new(VerifyDocState.Intact, later);
-        return s.ExtendedBySignaturesOnly switch
+        return signature.ExtendedBySignaturesOnly switch
         {
             true => new(VerifyDocState.Intact, later),
             false => new(VerifyDocState.Modified, later),

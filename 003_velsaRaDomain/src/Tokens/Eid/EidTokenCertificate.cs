@@ -34,11 +34,11 @@ public sealed record EidTokenCertificate(
     /// value. A value that does not parse is kept, with the object's label
     /// as subject.
     /// </summary>
-    public static EidTokenCertificate? Parse(EidTokenObject obj, IReadOnlySet<string> revokedSerials)
+    public static EidTokenCertificate? Parse(EidTokenObject tokenObject, IReadOnlySet<string> revokedSerials)
     {
-        ArgumentNullException.ThrowIfNull(obj);
+        ArgumentNullException.ThrowIfNull(tokenObject);
         ArgumentNullException.ThrowIfNull(revokedSerials);
-        if (obj.Kind != EidObjectKind.Certificate || obj.Value is not { Length: > 0 } der)
+        if (tokenObject.Kind != EidObjectKind.Certificate || tokenObject.Value is not { Length: > 0 } der)
         {
             return null;
         }
@@ -81,7 +81,7 @@ public sealed record EidTokenCertificate(
             // would be read as decimal when it holds digits only.
             var serialHex = TokenRevocation.Hex(cert.SerialNumberBytes.Span);
             return new EidTokenCertificate(
-                obj.Id,
+                tokenObject.Id,
                 der,
                 cert.Subject,
                 serialHex,
@@ -99,7 +99,7 @@ public sealed record EidTokenCertificate(
             // An unreadable value is still returned, keyed by the object's id, so the token keeps
             // listing it. It has no dates, so IsValid is false, and it is never marked revoked.
             return new EidTokenCertificate(
-                obj.Id, der, obj.Label, "—", null, null, null, null, null, null, string.Empty, false);
+                tokenObject.Id, der, tokenObject.Label, "—", null, null, null, null, null, null, string.Empty, false);
         }
     }
 }

@@ -158,14 +158,14 @@ public sealed record EidTokenSnapshot(
     /// certificates, are not one of the snapshot's own tokens, and sit on an
     /// unbound card (or on an unnamed slot while unbound cards exist).
     /// </summary>
-    public EidTokenSnapshot WithVendorTokens(IReadOnlyList<EidVendorToken> vendor)
+    public EidTokenSnapshot WithVendorTokens(IReadOnlyList<EidVendorToken> vendorTokens)
     {
-        ArgumentNullException.ThrowIfNull(vendor);
+        ArgumentNullException.ThrowIfNull(vendorTokens);
         var blanks = UnboundCards.Select(c => c.ReaderName).ToList();
         var readers = Cards.Select(c => c.ReaderName).ToList();
-        var tokens = Tokens.Select(t => t.Serial).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        var tokenSerials = Tokens.Select(t => t.Serial).ToHashSet(StringComparer.OrdinalIgnoreCase);
         var found = new List<EidForeignToken>(ForeignTokens);
-        foreach (var v in vendor)
+        foreach (var v in vendorTokens)
         {
             if (!v.IsInitialized && v.Certificates.Count == 0)
             {
@@ -174,7 +174,7 @@ public sealed record EidTokenSnapshot(
 
             // A vendor token carrying the serial of one of the tokens is that
             // token seen again, not a foreign card.
-            if (v.Serial.Length > 0 && tokens.Contains(v.Serial))
+            if (v.Serial.Length > 0 && tokenSerials.Contains(v.Serial))
             {
                 continue;
             }

@@ -19,23 +19,23 @@ public static class CertificateSerial
     /// </summary>
     public static string? Hex(string serial)
     {
-        var t = (serial ?? string.Empty).Trim();
-        if (t.Length == 0) return null;
-        string s;
+        var text = (serial ?? string.Empty).Trim();
+        if (text.Length == 0) return null;
+        string hex;
         // A digits-only string is always read as decimal, so a hex serial with no letters, such as
         // "1234", is converted from decimal and becomes "4d2".
-        if (t.All(c => c is >= '0' and <= '9'))
-            s = BigInteger.Parse(t, CultureInfo.InvariantCulture).ToString("x", CultureInfo.InvariantCulture);
+        if (text.All(c => c is >= '0' and <= '9'))
+            hex = BigInteger.Parse(text, CultureInfo.InvariantCulture).ToString("x", CultureInfo.InvariantCulture);
         else
         {
             // Colons are stripped only after the decimal check, so "12:34" takes the hex path and
             // becomes "1234".
-            s = t.ToLowerInvariant().Replace(":", string.Empty, StringComparison.Ordinal);
-            if (!s.All(Uri.IsHexDigit)) return null;
+            hex = text.ToLowerInvariant().Replace(":", string.Empty, StringComparison.Ordinal);
+            if (!hex.All(Uri.IsHexDigit)) return null;
         }
         // Leading zeros are dropped, then the result is padded back to whole bytes, so "000abc"
         // becomes "0abc" and any all-zero serial becomes "00".
-        var trimmed = s.TrimStart('0');
+        var trimmed = hex.TrimStart('0');
         return trimmed.Length == 0 ? "00" :
             trimmed.Length % 2 == 0 ? trimmed : "0" + trimmed;
     }
@@ -64,9 +64,9 @@ public static class TokenVerificationCode
         var hash = SHA256.HashData(digest);
         // The last three bytes of the hash form a big-endian 24-bit value, from 0 to 16777215,
         // before the modulo.
-        var v = (long)hash[29] << 16 | (long)hash[30] << 8 | hash[31];
+        var value = (long)hash[29] << 16 | (long)hash[30] << 8 | hash[31];
         // The result is always five digits with leading zeros kept; 123 becomes "00123".
-        return (v % 100000).ToString("D5", CultureInfo.InvariantCulture);
+        return (value % 100000).ToString("D5", CultureInfo.InvariantCulture);
     }
     public static byte[] Digest(byte[] csrAuth, byte[] csrSign)
     {

@@ -149,13 +149,13 @@ public static class TokenRevocation
         return Convert.ToHexString(bytes[start..]).ToLowerInvariant();
     }
 
-    static DateTimeOffset? Time(Tlv t)
+    static DateTimeOffset? Time(Tlv element)
     {
         // UTCTime (tag 0x17) has a two-digit year; anything else is read as
         // GeneralizedTime.
-        var text = System.Text.Encoding.ASCII.GetString(t.Value.Span);
+        var text = System.Text.Encoding.ASCII.GetString(element.Value.Span);
         // Two-digit years are parsed by the invariant calendar's two-digit-year rule.
-        var layout = t.Tag == 0x17 ? "yyMMddHHmmss'Z'" : "yyyyMMddHHmmss'Z'";
+        var layout = element.Tag == 0x17 ? "yyMMddHHmmss'Z'" : "yyyyMMddHHmmss'Z'";
 
         return DateTimeOffset.TryParseExact(
             text, layout, CultureInfo.InvariantCulture,
