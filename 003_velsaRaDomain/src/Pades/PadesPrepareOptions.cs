@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace velsaRa.Domain.Pades;
 
 /// <summary>
-/// Every input to <see cref="PadesPreparer.Prepare"/> — the host's
+/// Every input to <c>IEidPades.Prepare</c> — the host's
 /// orchestration state, never PDF bytes.
 /// </summary>
 public sealed record PadesPrepareOptions(
