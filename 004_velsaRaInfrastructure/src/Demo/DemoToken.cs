@@ -43,7 +43,7 @@ public sealed class DemoToken : IDisposable
         lock (_gate)
         {
             // CKF_USER_PIN_INITIALIZED | CKF_TOKEN_INITIALIZED, plus CKF_USER_PIN_LOCKED when locked.
-            ulong flags = 0x408UL | (_pinRetries == 0 ? 0x40000UL : 0UL);
+            ulong flags = EidTokenInfo.CkfUserPinInitialized | EidTokenInfo.CkfTokenInitialized | (_pinRetries == 0 ? EidTokenInfo.CkfUserPinLocked : 0UL);
             var info = new[] { new EidTokenInfo(_label, "EnterSafe (demo)", "PKCS#15 emulated", Serial,
                 flags,
                 4, 16, Reader) };

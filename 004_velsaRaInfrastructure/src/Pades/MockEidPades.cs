@@ -33,14 +33,14 @@ public sealed class MockEidPades : IEidPades
         ArgumentNullException.ThrowIfNull(pdf);
         ArgumentNullException.ThrowIfNull(options);
 
-        if (pdf.Length > 10223616)
+        if (pdf.Length > PdfSigning.MaxPdfBytes)
             return Result<PadesPrepared>.Failure(ApiError.BadRequest("PDF_TOO_LARGE"));
         if (pdf.Length < 5 || !pdf.AsSpan(0, 5).SequenceEqual("%PDF-"u8))
             return Result<PadesPrepared>.Failure(ApiError.BadRequest("PDF_INVALID"));
         if (options.SignerCert is not { Length: > 0 })
             return Result<PadesPrepared>.Failure(ApiError.BadRequest("STATE_INVALID"));
         if (options.VerifyPage &&
-            (string.IsNullOrWhiteSpace(options.FileName) || options.FileName!.Length > 120 ||
+            (string.IsNullOrWhiteSpace(options.FileName) || options.FileName!.Length > PdfSigning.MaxFileNameLength ||
              !options.FileName.IsNormalized(NormalizationForm.FormC)))
             return Result<PadesPrepared>.Failure(ApiError.BadRequest("PDF_INVALID", "fileName"));
 

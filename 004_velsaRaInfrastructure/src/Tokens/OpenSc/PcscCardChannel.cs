@@ -43,8 +43,8 @@ internal sealed class PcscCardChannel : ICardChannel, IDisposable
             throw Failure("SCardEstablishContext", rc);
         }
 
-        // 3 = T=0 | T=1; the protocol the reader negotiated is used for every IoRequest.
-        rc = SCardConnect(context, reader, ShareShared, 3u, out var card, out var protocol);
+        // T=0 or T=1; the protocol the reader negotiated is used for every IoRequest.
+        rc = SCardConnect(context, reader, ShareShared, ProtocolT0 | ProtocolT1, out var card, out var protocol);
         if (rc != Success)
         {
             // The card handle was never obtained, so only the context is released before throwing.
