@@ -60,7 +60,7 @@ public sealed class MockEidPades : IEidPades
         // The state carries the whole PDF and certificate, because CompleteAsync receives nothing
         // else about the document.
         var state = JsonSerializer.SerializeToUtf8Bytes(
-            new MockState(pdf, options.SignerCert, dtbs, docId, options.VerifyPage), (JsonSerializerOptions?)null);
+            new MockState(pdf, options.SignerCert, dtbs, docId, options.VerifyPage));
 
         // Page numbers below 1 become page 1. The other coordinates pass through unchecked, unlike
         // in SuggestPlacement.
@@ -92,7 +92,7 @@ public sealed class MockEidPades : IEidPades
     {
         ArgumentNullException.ThrowIfNull(signature);
         MockState? s;
-        try { s = JsonSerializer.Deserialize<MockState>((ReadOnlySpan<byte>)state); }
+        try { s = JsonSerializer.Deserialize<MockState>(state); }
         catch (JsonException) { s = null; }
         // Unparsable state, a missing field or a digest that is not 32 bytes all map to
         // STATE_INVALID.

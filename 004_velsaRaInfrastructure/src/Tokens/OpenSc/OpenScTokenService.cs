@@ -244,7 +244,7 @@ public sealed class OpenScTokenService : IEidTokenService
             (tokenInfo.ManufacturerId ?? string.Empty).Trim(' ', '\0'),
             (tokenInfo.Model ?? string.Empty).Trim(' ', '\0'),
             (tokenInfo.SerialNumber ?? string.Empty).Trim(' ', '\0'),
-            (ulong?)(tokenInfo.TokenFlags?.Flags) ?? 0,
+            tokenInfo.TokenFlags?.Flags ?? 0,
             (int)Math.Min(tokenInfo.MinPinLen, 0xFF),
             (int)Math.Min(tokenInfo.MaxPinLen, 0xFF),
             string.IsNullOrEmpty(description) ? null : description);
