@@ -62,11 +62,11 @@ public sealed class PdfDigestSigningService : IPdfDigestSigningService
             string.IsNullOrWhiteSpace(onBehalfOf) ? null : onBehalfOf.Trim(),
             "notification");
 
-        var first = await SendAsync<StartResponse>(StartPath, body, ct,
+        var response = await SendAsync<StartResponse>(StartPath, body, ct,
             readBody: true).ConfigureAwait(false);
-        if (first.IsFailure) return Result<DigestSignSession>.Failure(first.Error);
+        if (response.IsFailure) return Result<DigestSignSession>.Failure(response.Error);
 
-        var dto = first.Value;
+        var dto = response.Value;
         if (dto is null || !Guid.TryParse(dto.SessionId, out var id))
             return Result<DigestSignSession>.Failure(
                 ApiError.Internal("Backend session id was not a UUID."));
@@ -92,21 +92,21 @@ public sealed class PdfDigestSigningService : IPdfDigestSigningService
         return PollRetry.RunAsync(
             async () =>
             {
-                var first = await SendAsync<StatusResponse>(StatusPath,
+                var response = await SendAsync<StatusResponse>(StatusPath,
                     new SessionRequest(sessionId.ToString("D")), ct,
                     readBody: true).ConfigureAwait(false);
 
                 // A purged session is turned into a successful Expired status rather than a
                 // failure, so a poller sees a terminal state instead of an error.
-                if (first.IsFailure)
+                if (response.IsFailure)
                     // Once the backend purges the session the fixed answer is TIMEOUT.
-                    return first.Error.Message == SessionNotFound
+                    return response.Error.Message == SessionNotFound
                         ? Result<DigestSignStatus>.Success(new DigestSignStatus(DigestSignState.Expired, "TIMEOUT"))
-                        : Result<DigestSignStatus>.Failure(first.Error);
+                        : Result<DigestSignStatus>.Failure(response.Error);
 
-                return first.Value is null
+                return response.Value is null
                     ? Result<DigestSignStatus>.Failure(ApiError.Internal("Backend returned empty body."))
-                    : Map(first.Value);
+                    : Map(response.Value);
             },
             ct);
     }
@@ -116,17 +116,17 @@ public sealed class PdfDigestSigningService : IPdfDigestSigningService
     {
         ArgumentNullException.ThrowIfNull(registration);
 
-        var first = await SendAsync<object>(RegisterPath,
+        var response = await SendAsync<object>(RegisterPath,
             RegisterBody(registration), ct,
             readBody: false).ConfigureAwait(false);
 
-        if (first.IsSuccess) return Result.Success();
+        if (response.IsSuccess) return Result.Success();
         // The "login_required" message is treated as unauthorized whatever the HTTP status, so
         // callers only have to match RegisterUnauthorized.
-        if (first.Error.Code == ApiErrorCode.Unauthorized || first.Error.Message == "login_required")
+        if (response.Error.Code == ApiErrorCode.Unauthorized || response.Error.Message == "login_required")
             return Result.Failure(ApiError.Unauthorized(RegisterUnauthorized));
 
-        return Result.Failure(first.Error);
+        return Result.Failure(response.Error);
     }
 
     // --- transport ---------------------------------------------------------

@@ -254,16 +254,16 @@ public sealed class OpenScTokenService : IEidTokenService
         => Run(() =>
         {
             var snap = SnapshotCore();
-            string? enrolRecord;
+            string? enrolReader;
             if (serial is not null)
             {
                 var token = snap.Tokens.FirstOrDefault(t => t.Serial == serial)
                     ?? throw new EidTokenException(Err.TokenNotFound);
-                // The enrolment record (reader) is passed only when more than one card or token
+                // The enrolment reader is passed only when more than one card or token
                 // could be hit; with one card and one token pkcs15-init is left to pick it. A
                 // token whose reader cannot be named fails rather than risk formatting another
                 // card.
-                enrolRecord = snap.Cards.Count <= 1 && snap.Tokens.Count == 1 ? null : snap.ReaderName(token) ?? throw new EidTokenException(Err.ReaderMismatch);
+                enrolReader = snap.Cards.Count <= 1 && snap.Tokens.Count == 1 ? null : snap.ReaderName(token) ?? throw new EidTokenException(Err.ReaderMismatch);
             }
             else
             {
@@ -274,10 +274,10 @@ public sealed class OpenScTokenService : IEidTokenService
 
                 // For a blank card the reader must be one of the listed blank cards; with exactly
                 // one card present no reader is passed.
-                enrolRecord = snap.Cards.Count == 1 ? null : reader;
+                enrolReader = snap.Cards.Count == 1 ? null : reader;
             }
 
-            _bundle.InitializeToken(label, pin, puk, enrolRecord);
+            _bundle.InitializeToken(label, pin, puk, enrolReader);
             _logger.LogInformation("Token initialised (pkcs15-init)");
             // Runs after pkcs15-init so the label is corrected on the freshly enrolled token,
             // found again by a new snapshot.
