@@ -62,8 +62,8 @@ internal static class PortalJson
         try
         {
             if (body.Length > 0 && JsonDocument.Parse(body).RootElement is { ValueKind: JsonValueKind.Object } root
-                && root.TryGetProperty("error", out var e) && e.ValueKind == JsonValueKind.String)
-                code = e.GetString();
+                && root.TryGetProperty("error", out var error) && error.ValueKind == JsonValueKind.String)
+                code = error.GetString();
         }
         catch (JsonException)
         {

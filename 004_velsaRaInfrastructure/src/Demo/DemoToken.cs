@@ -332,10 +332,10 @@ public sealed class DemoToken : IDisposable
         var q = key.ExportParameters(includePrivateParameters: false).Q;
         // 0x04 || X || Y
         var point = new byte[1 + q.X!.Length + q.Y!.Length];
-        int o = 0;
-        point[o++] = 0x04;
-        q.X.CopyTo(point, o); o += q.X.Length;
-        q.Y.CopyTo(point, o); o += q.Y.Length;
+        int offset = 0;
+        point[offset++] = 0x04;
+        q.X.CopyTo(point, offset); offset += q.X.Length;
+        q.Y.CopyTo(point, offset); offset += q.Y.Length;
         return point;
     }
 

@@ -615,9 +615,9 @@ public sealed class OpenScTokenService : IEidTokenService
         var result = new List<EidTokenObject>();
         foreach (var handle in s.FindAllObjects(new List<IObjectAttribute>()))
         {
-            var a = s.GetAttributeValue(handle, [CKA.CKA_CLASS, CKA.CKA_ID, CKA.CKA_LABEL]);
+            var attributes = s.GetAttributeValue(handle, [CKA.CKA_CLASS, CKA.CKA_ID, CKA.CKA_LABEL]);
             // An unreadable class becomes ulong.MaxValue, which falls through to Other.
-            var classValue = a[0].CannotBeRead ? ulong.MaxValue : a[0].GetValueAsUlong();
+            var classValue = attributes[0].CannotBeRead ? ulong.MaxValue : attributes[0].GetValueAsUlong();
             var kind = classValue switch
             {
                 (ulong)CKO.CKO_CERTIFICATE => EidObjectKind.Certificate,
@@ -626,8 +626,8 @@ public sealed class OpenScTokenService : IEidTokenService
                 _ => EidObjectKind.Other
             };
 
-            var keyId = a[1].CannotBeRead ? Array.Empty<byte>() : a[1].GetValueAsByteArray() ?? Array.Empty<byte>();
-            var label = a[2].CannotBeRead ? string.Empty : Encoding.UTF8.GetString(a[2].GetValueAsByteArray() ?? Array.Empty<byte>());
+            var keyId = attributes[1].CannotBeRead ? Array.Empty<byte>() : attributes[1].GetValueAsByteArray() ?? Array.Empty<byte>();
+            var label = attributes[2].CannotBeRead ? string.Empty : Encoding.UTF8.GetString(attributes[2].GetValueAsByteArray() ?? Array.Empty<byte>());
             string keyType = string.Empty;
             byte[]? ecPoint = null;
             if (kind is EidObjectKind.PrivateKey or EidObjectKind.PublicKey)
@@ -683,7 +683,7 @@ public sealed class OpenScTokenService : IEidTokenService
         // A key flagged CKA_ALWAYS_AUTHENTICATE needs a context-specific login with the PIN before
         // each signature; an unreadable attribute counts as false.
         var alwaysAuthenticate = s
-            .GetAttributeValue(key, [CKA.CKA_ALWAYS_AUTHENTICATE])[0] is { CannotBeRead: false } aa && aa.GetValueAsBool();
+            .GetAttributeValue(key, [CKA.CKA_ALWAYS_AUTHENTICATE])[0] is { CannotBeRead: false } attribute && attribute.GetValueAsBool();
         var mechanism = s.Factories.MechanismFactory.Create(CKM.CKM_ECDSA);
         // CKM_ECDSA signs the given digest as is; the caller hashes first.
         return alwaysAuthenticate ? s.Sign(mechanism, key, pin, digest) : s.Sign(mechanism, key, digest);

@@ -76,8 +76,8 @@ internal sealed class Pkcs11Session : ITokenSession
     {
         ArgumentNullException.ThrowIfNull(data);
         if (Find(CKO.CKO_PRIVATE_KEY, keyId) is not { } key) return Result<byte[]>.Failure(ApiError.NotFound("key_not_found"));
-        var a = _session.GetAttributeValue(key, [CKA.CKA_KEY_TYPE, CKA.CKA_ALWAYS_AUTHENTICATE]);
-        var ec = a[0].GetValueAsUlong() == (ulong)CKK.CKK_EC;
+        var attributes = _session.GetAttributeValue(key, [CKA.CKA_KEY_TYPE, CKA.CKA_ALWAYS_AUTHENTICATE]);
+        var ec = attributes[0].GetValueAsUlong() == (ulong)CKK.CKK_EC;
         (CKM Mechanism, byte[] Input)? plan = (algorithm, ec) switch
         {
             (SigningAlg.Ecdsa256Raw, true) => (CKM.CKM_ECDSA, SHA256.HashData(data)),
@@ -87,7 +87,7 @@ internal sealed class Pkcs11Session : ITokenSession
         };
         if (plan is not { } p) return Result<byte[]>.Failure(ApiError.BadRequest("mechanism_unsupported"));
         var mechanism = _session.Factories.MechanismFactory.Create(p.Mechanism);
-        var always = !a[1].CannotBeRead && a[1].GetValueAsBool();
+        var always = !attributes[1].CannotBeRead && attributes[1].GetValueAsBool();
         if (always && _pin is null) return Result<byte[]>.Failure(ApiError.Unauthorized("pin_required"));
         return Result<byte[]>.Success(always ? _session.Sign(mechanism, key, _pin, p.Input) : _session.Sign(mechanism, key, p.Input));
     });
@@ -142,8 +142,8 @@ internal sealed class Pkcs11Session : ITokenSession
         foreach (var pub in _session.FindAllObjects([_session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_PUBLIC_KEY)]))
         {
             if (!PublicKeyOf(pub).ExportSubjectPublicKeyInfo().AsSpan().SequenceEqual(spki)) continue;
-            var a = _session.GetAttributeValue(pub, [CKA.CKA_ID, CKA.CKA_LABEL]);
-            WriteCertificate(derCert, a[0].GetValueAsByteArray(), a[1].GetValueAsString());
+            var attributes = _session.GetAttributeValue(pub, [CKA.CKA_ID, CKA.CKA_LABEL]);
+            WriteCertificate(derCert, attributes[0].GetValueAsByteArray(), attributes[1].GetValueAsString());
             return;
         }
         throw new KeyNotFoundException();
@@ -191,27 +191,27 @@ internal sealed class Pkcs11Session : ITokenSession
     /// <summary>The public key object as a .NET <see cref="PublicKey"/> (EC point or RSA modulus/exponent).</summary>
     private PublicKey PublicKeyOf(IObjectHandle pub)
     {
-        var a = _session.GetAttributeValue(pub, [CKA.CKA_KEY_TYPE, CKA.CKA_EC_PARAMS, CKA.CKA_EC_POINT, CKA.CKA_MODULUS, CKA.CKA_PUBLIC_EXPONENT]);
-        if (a[0].GetValueAsUlong() == (ulong)CKK.CKK_EC)
+        var attributes = _session.GetAttributeValue(pub, [CKA.CKA_KEY_TYPE, CKA.CKA_EC_PARAMS, CKA.CKA_EC_POINT, CKA.CKA_MODULUS, CKA.CKA_PUBLIC_EXPONENT]);
+        if (attributes[0].GetValueAsUlong() == (ulong)CKK.CKK_EC)
         {
-            var point = velsaRa.Domain.Tokens.Eid.EcP256.UnwrapEcPoint(a[2].GetValueAsByteArray());
+            var point = velsaRa.Domain.Tokens.Eid.EcP256.UnwrapEcPoint(attributes[2].GetValueAsByteArray());
             var size = (point.Length - 1) / 2;
             using var ec = ECDsa.Create(new ECParameters
             {
-                Curve = a[1].GetValueAsByteArray().AsSpan().SequenceEqual(P384) ? ECCurve.NamedCurves.nistP384 : ECCurve.NamedCurves.nistP256,
+                Curve = attributes[1].GetValueAsByteArray().AsSpan().SequenceEqual(P384) ? ECCurve.NamedCurves.nistP384 : ECCurve.NamedCurves.nistP256,
                 Q = new ECPoint { X = point[1..(1 + size)], Y = point[(1 + size)..] },
             });
             return new PublicKey(ec);
         }
-        using var rsa = RSA.Create(new RSAParameters { Modulus = a[3].GetValueAsByteArray(), Exponent = a[4].GetValueAsByteArray() });
+        using var rsa = RSA.Create(new RSAParameters { Modulus = attributes[3].GetValueAsByteArray(), Exponent = attributes[4].GetValueAsByteArray() });
         return new PublicKey(rsa);
     }
 
     private TokenObject? Describe(IObjectHandle handle)
     {
-        var a = _session.GetAttributeValue(handle, [CKA.CKA_CLASS, CKA.CKA_ID, CKA.CKA_LABEL, CKA.CKA_PRIVATE, CKA.CKA_MODIFIABLE]);
-        if (a[0].CannotBeRead) return null;
-        var kind = a[0].GetValueAsUlong() switch
+        var attributes = _session.GetAttributeValue(handle, [CKA.CKA_CLASS, CKA.CKA_ID, CKA.CKA_LABEL, CKA.CKA_PRIVATE, CKA.CKA_MODIFIABLE]);
+        if (attributes[0].CannotBeRead) return null;
+        var kind = attributes[0].GetValueAsUlong() switch
         {
             (ulong)CKO.CKO_CERTIFICATE => TokenObjectKind.Certificate,
             (ulong)CKO.CKO_PRIVATE_KEY => TokenObjectKind.PrivateKey,
@@ -220,8 +220,8 @@ internal sealed class Pkcs11Session : ITokenSession
             _ => (TokenObjectKind?)null,
         };
         if (kind is not { } k) return null;
-        var id = a[1].CannotBeRead ? "" : Convert.ToHexString(a[1].GetValueAsByteArray() ?? []);
-        var label = a[2].CannotBeRead ? null : Pkcs11TokenProvider.Text(a[2].GetValueAsByteArray());
+        var id = attributes[1].CannotBeRead ? "" : Convert.ToHexString(attributes[1].GetValueAsByteArray() ?? []);
+        var label = attributes[2].CannotBeRead ? null : Pkcs11TokenProvider.Text(attributes[2].GetValueAsByteArray());
         var (algorithm, bits, canSign) = k switch
         {
             TokenObjectKind.Certificate => ("X.509", (_session.GetAttributeValue(handle, [CKA.CKA_VALUE])[0].GetValueAsByteArray()?.Length ?? 0) * 8, false),
@@ -229,18 +229,18 @@ internal sealed class Pkcs11Session : ITokenSession
             _ => ("", 0, false),
         };
         return new TokenObject(id, label, k, algorithm, bits,
-            !a[3].CannotBeRead && a[3].GetValueAsBool(), !a[4].CannotBeRead && a[4].GetValueAsBool()) { CanSign = canSign };
+            !attributes[3].CannotBeRead && attributes[3].GetValueAsBool(), !attributes[4].CannotBeRead && attributes[4].GetValueAsBool()) { CanSign = canSign };
     }
 
     private (string Algorithm, int Bits, bool CanSign) KeyOf(IObjectHandle handle, TokenObjectKind kind)
     {
-        var a = _session.GetAttributeValue(handle, [CKA.CKA_KEY_TYPE, CKA.CKA_EC_PARAMS, CKA.CKA_MODULUS, CKA.CKA_SIGN]);
-        var canSign = kind == TokenObjectKind.PrivateKey && !a[3].CannotBeRead && a[3].GetValueAsBool();
-        var type = a[0].CannotBeRead ? ulong.MaxValue : a[0].GetValueAsUlong();
+        var attributes = _session.GetAttributeValue(handle, [CKA.CKA_KEY_TYPE, CKA.CKA_EC_PARAMS, CKA.CKA_MODULUS, CKA.CKA_SIGN]);
+        var canSign = kind == TokenObjectKind.PrivateKey && !attributes[3].CannotBeRead && attributes[3].GetValueAsBool();
+        var type = attributes[0].CannotBeRead ? ulong.MaxValue : attributes[0].GetValueAsUlong();
         if (type == (ulong)CKK.CKK_EC)
-            return ("EC", !a[1].CannotBeRead && a[1].GetValueAsByteArray().AsSpan().SequenceEqual(P384) ? 384 : 256, canSign);
+            return ("EC", !attributes[1].CannotBeRead && attributes[1].GetValueAsByteArray().AsSpan().SequenceEqual(P384) ? 384 : 256, canSign);
         if (type == (ulong)CKK.CKK_RSA)
-            return ("RSA", a[2].CannotBeRead ? 0 : (a[2].GetValueAsByteArray()?.Length ?? 0) * 8, canSign);
+            return ("RSA", attributes[2].CannotBeRead ? 0 : (attributes[2].GetValueAsByteArray()?.Length ?? 0) * 8, canSign);
         return ("", 0, canSign);
     }
 

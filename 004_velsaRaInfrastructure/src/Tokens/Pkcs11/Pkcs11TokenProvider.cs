@@ -206,14 +206,14 @@ public sealed class Pkcs11TokenProvider : ICryptoTokenProvider, IDisposable
 
     private static TokenInfo Info(ISlot slot)
     {
-        var t = slot.GetTokenInfo();
-        var flags = t.TokenFlags;
+        var tokenInfo = slot.GetTokenInfo();
+        var flags = tokenInfo.TokenFlags;
         return new TokenInfo(
             slot.SlotId.ToString(),
-            Trim(t.Label),
-            Trim(t.ManufacturerId),
-            Trim(t.Model),
-            Trim(t.SerialNumber),
+            Trim(tokenInfo.Label),
+            Trim(tokenInfo.ManufacturerId),
+            Trim(tokenInfo.Model),
+            Trim(tokenInfo.SerialNumber),
             Trim(slot.GetSlotInfo().SlotDescription),
             new TokenCapabilities(flags.TokenInitialized));
     }
