@@ -244,7 +244,7 @@ public sealed class OpenScTokenService : IEidTokenService
             (tokenInfo.ManufacturerId ?? string.Empty).Trim(' ', '\0'),
             (tokenInfo.Model ?? string.Empty).Trim(' ', '\0'),
             (tokenInfo.SerialNumber ?? string.Empty).Trim(' ', '\0'),
-            (ulong?)(tokenInfo.TokenFlags?.Flags) ?? 0,
+            tokenInfo.TokenFlags?.Flags ?? 0,
             (int)Math.Min(tokenInfo.MinPinLen, 0xFF),
             (int)Math.Min(tokenInfo.MaxPinLen, 0xFF),
             string.IsNullOrEmpty(description) ? null : description);
@@ -254,16 +254,16 @@ public sealed class OpenScTokenService : IEidTokenService
         => Run(() =>
         {
             var snap = SnapshotCore();
-            string? enrolRecord;
+            string? enrolReader;
             if (serial is not null)
             {
                 var token = snap.Tokens.FirstOrDefault(t => t.Serial == serial)
                     ?? throw new EidTokenException(Err.TokenNotFound);
-                // The enrolment record (reader) is passed only when more than one card or token
+                // The enrolment reader is passed only when more than one card or token
                 // could be hit; with one card and one token pkcs15-init is left to pick it. A
                 // token whose reader cannot be named fails rather than risk formatting another
                 // card.
-                enrolRecord = snap.Cards.Count <= 1 && snap.Tokens.Count == 1 ? null : snap.ReaderName(token) ?? throw new EidTokenException(Err.ReaderMismatch);
+                enrolReader = snap.Cards.Count <= 1 && snap.Tokens.Count == 1 ? null : snap.ReaderName(token) ?? throw new EidTokenException(Err.ReaderMismatch);
             }
             else
             {
@@ -274,10 +274,10 @@ public sealed class OpenScTokenService : IEidTokenService
 
                 // For a blank card the reader must be one of the listed blank cards; with exactly
                 // one card present no reader is passed.
-                enrolRecord = snap.Cards.Count == 1 ? null : reader;
+                enrolReader = snap.Cards.Count == 1 ? null : reader;
             }
 
-            _bundle.InitializeToken(label, pin, puk, enrolRecord);
+            _bundle.InitializeToken(label, pin, puk, enrolReader);
             _logger.LogInformation("Token initialised (pkcs15-init)");
             // Runs after pkcs15-init so the label is corrected on the freshly enrolled token,
             // found again by a new snapshot.
@@ -615,9 +615,9 @@ public sealed class OpenScTokenService : IEidTokenService
         var result = new List<EidTokenObject>();
         foreach (var handle in s.FindAllObjects(new List<IObjectAttribute>()))
         {
-            var a = s.GetAttributeValue(handle, [CKA.CKA_CLASS, CKA.CKA_ID, CKA.CKA_LABEL]);
+            var attributes = s.GetAttributeValue(handle, [CKA.CKA_CLASS, CKA.CKA_ID, CKA.CKA_LABEL]);
             // An unreadable class becomes ulong.MaxValue, which falls through to Other.
-            var classValue = a[0].CannotBeRead ? ulong.MaxValue : a[0].GetValueAsUlong();
+            var classValue = attributes[0].CannotBeRead ? ulong.MaxValue : attributes[0].GetValueAsUlong();
             var kind = classValue switch
             {
                 (ulong)CKO.CKO_CERTIFICATE => EidObjectKind.Certificate,
@@ -626,8 +626,8 @@ public sealed class OpenScTokenService : IEidTokenService
                 _ => EidObjectKind.Other
             };
 
-            var keyId = a[1].CannotBeRead ? Array.Empty<byte>() : a[1].GetValueAsByteArray() ?? Array.Empty<byte>();
-            var label = a[2].CannotBeRead ? string.Empty : Encoding.UTF8.GetString(a[2].GetValueAsByteArray() ?? Array.Empty<byte>());
+            var keyId = attributes[1].CannotBeRead ? Array.Empty<byte>() : attributes[1].GetValueAsByteArray() ?? Array.Empty<byte>();
+            var label = attributes[2].CannotBeRead ? string.Empty : Encoding.UTF8.GetString(attributes[2].GetValueAsByteArray() ?? Array.Empty<byte>());
             string keyType = string.Empty;
             byte[]? ecPoint = null;
             if (kind is EidObjectKind.PrivateKey or EidObjectKind.PublicKey)
@@ -683,7 +683,7 @@ public sealed class OpenScTokenService : IEidTokenService
         // A key flagged CKA_ALWAYS_AUTHENTICATE needs a context-specific login with the PIN before
         // each signature; an unreadable attribute counts as false.
         var alwaysAuthenticate = s
-            .GetAttributeValue(key, [CKA.CKA_ALWAYS_AUTHENTICATE])[0] is { CannotBeRead: false } aa && aa.GetValueAsBool();
+            .GetAttributeValue(key, [CKA.CKA_ALWAYS_AUTHENTICATE])[0] is { CannotBeRead: false } attribute && attribute.GetValueAsBool();
         var mechanism = s.Factories.MechanismFactory.Create(CKM.CKM_ECDSA);
         // CKM_ECDSA signs the given digest as is; the caller hashes first.
         return alwaysAuthenticate ? s.Sign(mechanism, key, pin, digest) : s.Sign(mechanism, key, digest);
