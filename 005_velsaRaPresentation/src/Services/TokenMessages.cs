@@ -116,8 +116,8 @@ namespace velsaRa.Presentation.Services
 
                     return mapped ?? l10n.GetString("Sign_Error_Generic");
 
-                case EidTokenException te4:
-                    string text4 = te4.Error switch
+                case EidTokenException ete:
+                    string text4 = ete.Error switch
                     {
                         EidTokenError.CertificateKeyMismatch => l10n.T("errKeyMismatch"),
                         EidTokenError.PinIncorrect => l10n.T("errPINIncorrect"),
@@ -126,10 +126,10 @@ namespace velsaRa.Presentation.Services
                         EidTokenError.MultipleTokens => l10n.T("multipleTokens"),
                         EidTokenError.NotBundled => l10n.T("notBundled"),
                         EidTokenError.TokenNotFound => l10n.T("tokenGone"),
-                        EidTokenError.PukIncorrect => l10n.T("errPUKIncorrect") + (te4.TriesLeft.HasValue ? " (" + te4.TriesLeft.GetValueOrDefault().ToString(CultureInfo.CurrentCulture) + ")" : string.Empty),
+                        EidTokenError.PukIncorrect => l10n.T("errPUKIncorrect") + (ete.TriesLeft.HasValue ? " (" + ete.TriesLeft.GetValueOrDefault().ToString(CultureInfo.CurrentCulture) + ")" : string.Empty),
                         EidTokenError.PukBlocked => l10n.T("errPUKBlocked") + " " + l10n.T("pukLockedHelp"),
                         EidTokenError.SingleReaderRequired => l10n.T("errSingleToken"),
-                        _ => l10n.T("errTokenOperation") + " (" + (te4.ReturnValue.HasValue ? "CKR=0x" + te4.ReturnValue.GetValueOrDefault().ToString("X8", CultureInfo.InvariantCulture) : te4.Error.ToString()) + ")",
+                        _ => l10n.T("errTokenOperation") + " (" + (ete.ReturnValue.HasValue ? "CKR=0x" + ete.ReturnValue.GetValueOrDefault().ToString("X8", CultureInfo.InvariantCulture) : ete.Error.ToString()) + ")",
                     };
                     return text4;
             }

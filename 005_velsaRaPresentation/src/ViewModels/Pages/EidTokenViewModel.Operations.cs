@@ -185,11 +185,11 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         var serial = token?.Serial;
         // Label and organization are taken on the UI thread before the task starts, so later
         // changes to the form do not affect this run.
-        var format = FormatIssuer(token);
-        var label = RuleLabel(format, serial);
+        var issuer = FormatIssuer(token);
+        var label = RuleLabel(issuer, serial);
         var pin = InitPin;
         var puk = InitPuk;
-        var org = format.Organization?.Etsi;
+        var org = issuer.Organization?.Etsi;
         _initState = ActionState.Running;
         Render();
         _ = Task.Run(async () =>

@@ -338,8 +338,8 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         // requested. The disabled notice and the form both wait until it is answered.
         ShowRenewConfirm = issuing && pairValidUntil is not null && !_renewRequested && state.Kind == IssueStateKind.Idle;
         RenewConfirmMessage = TokenMessages.T(l, "renewConfirmMessage");
-        ValidCertStateText = pairValidUntil is { } capValid
-            ? TokenMessages.F(l, "validCertState", Date(capValid)!)
+        ValidCertStateText = pairValidUntil is { } validTill
+            ? TokenMessages.F(l, "validCertState", Date(validTill)!)
             : string.Empty;
         RenewConfirmLabel = TokenMessages.T(l, "renewConfirm");
 
@@ -440,7 +440,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
     /// progress text, or a cross when it failed.</summary>
     private List<IssueStepRow> Steps(IssueStep current, bool failed)
     {
-        List<IssueStepRow> done = [];
+        List<IssueStepRow> rows = [];
         foreach (IssueStep step in Enum.GetValues<IssueStep>())
         {
             bool finished = step < current;
@@ -453,9 +453,9 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             string marker = finished ? "\uE930" : !at ? "\uEA3A" : failed ? "\uEB90" : string.Empty;
             string tone = finished ? "Accent" : !at ? "Idle" : failed ? "Bad" : "Accent";
             // The row passes two flags: active-and-running, and simply current.
-            done.Add(new IssueStepRow(label, marker, tone, at && !failed, at));
+            rows.Add(new IssueStepRow(label, marker, tone, at && !failed, at));
         }
-        return done;
+        return rows;
     }
 
     /// <summary>A ladder step's name key.</summary>

@@ -42,8 +42,8 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
             {
                 // A role row whose serial no longer matches a loaded certificate still appears,
                 // with a dash in place of the expiry date.
-                var nb = CertificatesOf(token.Serial).FirstOrDefault(c => c.SerialHex == r.Serial)?.NotAfter;
-                var valid = nb is { } d ? TokenMessages.F(l, "validUntil", Date(d)) : "—";
+                var notAfter = CertificatesOf(token.Serial).FirstOrDefault(c => c.SerialHex == r.Serial)?.NotAfter;
+                var valid = notAfter is { } d ? TokenMessages.F(l, "validUntil", Date(d)) : "—";
                 return $"{(r.Role == "auth" ? "AUTH" : "SIGN")} · {valid}\nserial {r.Serial}";
             })
             .ToList();
@@ -114,13 +114,13 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
 
         UnblockStartLabel = TokenMessages.T(l, "unblockStart");
         IsUnblockRunning = _unblockState.IsRunning;
-        var ur = PinRange(token);
+        var unblockRange = PinRange(token);
         // The new PIN and the PUK are both checked against the same PIN range; the confirmation
         // must match exactly, so a blank confirmation passes only when the new PIN is also blank,
         // which ValidDigits decides.
         CanUnblock = ShowUnblockForm
-            && ValidDigits(UnblockPuk, ur)
-            && ValidDigits(UnblockPin, ur)
+            && ValidDigits(UnblockPuk, unblockRange)
+            && ValidDigits(UnblockPin, unblockRange)
             && UnblockPin == UnblockPinConfirm
             && !_unblockState.IsRunning;
         UnblockResultOk = _unblockState.Kind == OpState.OutcomeOk ? _unblockState.Text : string.Empty;
@@ -132,11 +132,11 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         NewPinConfirmLabel = TokenMessages.T(l, "newPINConfirm");
         ChangeStartLabel = TokenMessages.T(l, "changeStart");
         IsChangeRunning = _changeState.IsRunning;
-        var cr = PinRange(token);
+        var changeRange = PinRange(token);
         // The old PIN only needs to be non-empty; its length is left to the token to judge.
         CanChange = show
             && OldPin.Length > 0
-            && ValidDigits(NewPin, cr)
+            && ValidDigits(NewPin, changeRange)
             && NewPin == NewPinConfirm
             && !_changeState.IsRunning;
         ChangeResultOk = _changeState.Kind == OpState.OutcomeOk ? _changeState.Text : string.Empty;
