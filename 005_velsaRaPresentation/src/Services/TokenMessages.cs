@@ -34,7 +34,7 @@ namespace velsaRa.Presentation.Services
         /// </summary>
         public static string RegistryErrorKey(ApiError? error)
         {
-            string key = error?.Message switch
+            return error?.Message switch
             {
                 "pin_incorrect" => "Token_Error_PinIncorrect",
                 "pin_locked" => "Token_Error_PinLocked",
@@ -44,7 +44,6 @@ namespace velsaRa.Presentation.Services
                 "not_implemented" => "Token_Error_NotImplemented",
                 _ => "Token_Error_Generic",
             };
-            return key;
         }
 
         /// <summary>
@@ -117,7 +116,7 @@ namespace velsaRa.Presentation.Services
                     return mapped ?? l10n.GetString("Sign_Error_Generic");
 
                 case EidTokenException ete:
-                    string text4 = ete.Error switch
+                    return ete.Error switch
                     {
                         EidTokenError.CertificateKeyMismatch => l10n.T("errKeyMismatch"),
                         EidTokenError.PinIncorrect => l10n.T("errPINIncorrect"),
@@ -131,7 +130,6 @@ namespace velsaRa.Presentation.Services
                         EidTokenError.SingleReaderRequired => l10n.T("errSingleToken"),
                         _ => l10n.T("errTokenOperation") + " (" + (ete.ReturnValue.HasValue ? "CKR=0x" + ete.ReturnValue.GetValueOrDefault().ToString("X8", CultureInfo.InvariantCulture) : ete.Error.ToString()) + ")",
                     };
-                    return text4;
             }
 
             return l10n.GetString("Sign_Error_Generic");

@@ -314,7 +314,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         ValidityLabel = TokenMessages.T(l, "validity");
         ShowValidity = ShowIssued && pairValidUntil is not null;
         ValidityText = pairValidUntil is { } validUntil
-            ? TokenMessages.F(l, "validUntil", Date(validUntil)!)
+            ? TokenMessages.F(l, "validUntil", Date(validUntil))
             : string.Empty;
         TestAfterIssueText = TokenMessages.T(l, "testAfterIssue");
         CanTestAfterIssue = token is not null && KeysOf(token.Serial).Count > 0;
@@ -339,7 +339,7 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
         ShowRenewConfirm = issuing && pairValidUntil is not null && !_renewRequested && state.Kind == IssueStateKind.Idle;
         RenewConfirmMessage = TokenMessages.T(l, "renewConfirmMessage");
         ValidCertStateText = pairValidUntil is { } validTill
-            ? TokenMessages.F(l, "validCertState", Date(validTill)!)
+            ? TokenMessages.F(l, "validCertState", Date(validTill))
             : string.Empty;
         RenewConfirmLabel = TokenMessages.T(l, "renewConfirm");
 
