@@ -11,8 +11,8 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
   {
     public static readonly ActionState Idle = new(0);
     public static readonly ActionState Running = new(1);
-    public static ActionState Done(string t) => new(2, t);
-    public static ActionState Failed(string t) => new(3, t);
+    public static ActionState Done(string t) => new(OpState.OutcomeOk, t);
+    public static ActionState Failed(string t) => new(OpState.OutcomeError, t);
     public bool IsRunning => Kind == 1;
   }
 
