@@ -88,81 +88,81 @@ public partial class EidTokenViewModel : ObservableObject, IDisposable
     /// The issue and format sheets each keep their own organisation choice, so choosing in one does
     /// not change the other.
     /// </summary>
-    [ObservablePropertyAttribute] private TokenOrgOption? selectedIssueOrg;   // Олгох үйлдлийн харьяалал
+    [ObservableProperty] private TokenOrgOption? selectedIssueOrg;   // Олгох үйлдлийн харьяалал
 
-    [ObservablePropertyAttribute] private TokenOrgOption? selectedFormatOrg;  // Бичгийн цэгийн харьяалал
+    [ObservableProperty] private TokenOrgOption? selectedFormatOrg;  // Бичгийн цэгийн харьяалал
 
     /// <summary>
     /// This is true while the foreign-token tab is active, and it decides which empty-state message
     /// is shown.
     /// </summary>
     private bool _foreignTab;
-    [ObservablePropertyAttribute] private bool isLoading = false;
+    [ObservableProperty] private bool isLoading = false;
 
     /// <summary>
     /// This starts true, so the "no token" panel shows until the first token list arrives.
     /// </summary>
-    [ObservablePropertyAttribute] private bool showNoToken = true;
-    [ObservablePropertyAttribute] private bool showNoForeignToken;
-    [ObservablePropertyAttribute] private bool hasToken;
-    [ObservablePropertyAttribute] private bool isBlankSelected;                 // Хоосон сонгогдсон
-    [ObservablePropertyAttribute] private bool isForeignSelected;
+    [ObservableProperty] private bool showNoToken = true;
+    [ObservableProperty] private bool showNoForeignToken;
+    [ObservableProperty] private bool hasToken;
+    [ObservableProperty] private bool isBlankSelected;                 // Хоосон сонгогдсон
+    [ObservableProperty] private bool isForeignSelected;
 
-    [ObservablePropertyAttribute] private bool showIssuedOrg;
-    [ObservablePropertyAttribute] private bool showOrgCheckedOnSign;
-    [ObservablePropertyAttribute] private bool showNotInitialized;
-    [ObservablePropertyAttribute] private bool showCertsSection;
-    [ObservablePropertyAttribute] private bool showNoObjects;
-    [ObservablePropertyAttribute] private bool showActions;
-    [ObservablePropertyAttribute] private bool showPendingWrite;
-    [ObservablePropertyAttribute] private bool canCertAction;
-    [ObservablePropertyAttribute] private bool canTestAction;
-    [ObservablePropertyAttribute] private bool canPinAction;
+    [ObservableProperty] private bool showIssuedOrg;
+    [ObservableProperty] private bool showOrgCheckedOnSign;
+    [ObservableProperty] private bool showNotInitialized;
+    [ObservableProperty] private bool showCertsSection;
+    [ObservableProperty] private bool showNoObjects;
+    [ObservableProperty] private bool showActions;
+    [ObservableProperty] private bool showPendingWrite;
+    [ObservableProperty] private bool canCertAction;
+    [ObservableProperty] private bool canTestAction;
+    [ObservableProperty] private bool canPinAction;
 
-    [ObservablePropertyAttribute] private bool isSheetOpen;
-    [ObservablePropertyAttribute] private bool showTokenGone;
-    [ObservablePropertyAttribute] private bool isCertificateSheet;              // гэрчилгээний шугам
-    [ObservablePropertyAttribute] private bool isTestSheet;
-    [ObservablePropertyAttribute] private bool isPinSheet;
-    [ObservablePropertyAttribute] private bool isFormatSheet;
+    [ObservableProperty] private bool isSheetOpen;
+    [ObservableProperty] private bool showTokenGone;
+    [ObservableProperty] private bool isCertificateSheet;              // гэрчилгээний шугам
+    [ObservableProperty] private bool isTestSheet;
+    [ObservableProperty] private bool isPinSheet;
+    [ObservableProperty] private bool isFormatSheet;
 
-    [ObservablePropertyAttribute] private bool showIssued;
-    [ObservablePropertyAttribute] private bool showValidity;
-    [ObservablePropertyAttribute] private bool canTestAfterIssue;
-    [ObservablePropertyAttribute] private bool showSteps;
-    [ObservablePropertyAttribute] private bool showApprove;
-    [ObservablePropertyAttribute] private bool showSupersede;
-    [ObservablePropertyAttribute] private bool showRenewConfirm;
-    [ObservablePropertyAttribute] private bool showIssueDisabled;
-    [ObservablePropertyAttribute] private bool showWriteRetry;
-    [ObservablePropertyAttribute] private bool canRewrite;
-    [ObservablePropertyAttribute] private bool showIssueForm;
-    [ObservablePropertyAttribute] private bool showOrgPicker;
-    [ObservablePropertyAttribute] private bool showOrgLoading;
-    [ObservablePropertyAttribute] private bool showScopeLocked;
-    [ObservablePropertyAttribute] private bool showScopeRefresh;
-    [ObservablePropertyAttribute] private bool showChangeSummary;
-    [ObservablePropertyAttribute] private bool showWillRevoke;
-    [ObservablePropertyAttribute] private bool canIssue;
-    [ObservablePropertyAttribute] private bool canRunTest;
-    [ObservablePropertyAttribute] private bool isTestRunning;
-    [ObservablePropertyAttribute] private bool showPinLocked;
-    [ObservablePropertyAttribute] private bool showChangeForm;
-    [ObservablePropertyAttribute] private bool canChange;
-    [ObservablePropertyAttribute] private bool isChangeRunning;
-    [ObservablePropertyAttribute] private bool showUnblockForm;
-    [ObservablePropertyAttribute] private bool canUnblock;
-    [ObservablePropertyAttribute] private bool isUnblockRunning;
+    [ObservableProperty] private bool showIssued;
+    [ObservableProperty] private bool showValidity;
+    [ObservableProperty] private bool canTestAfterIssue;
+    [ObservableProperty] private bool showSteps;
+    [ObservableProperty] private bool showApprove;
+    [ObservableProperty] private bool showSupersede;
+    [ObservableProperty] private bool showRenewConfirm;
+    [ObservableProperty] private bool showIssueDisabled;
+    [ObservableProperty] private bool showWriteRetry;
+    [ObservableProperty] private bool canRewrite;
+    [ObservableProperty] private bool showIssueForm;
+    [ObservableProperty] private bool showOrgPicker;
+    [ObservableProperty] private bool showOrgLoading;
+    [ObservableProperty] private bool showScopeLocked;
+    [ObservableProperty] private bool showScopeRefresh;
+    [ObservableProperty] private bool showChangeSummary;
+    [ObservableProperty] private bool showWillRevoke;
+    [ObservableProperty] private bool canIssue;
+    [ObservableProperty] private bool canRunTest;
+    [ObservableProperty] private bool isTestRunning;
+    [ObservableProperty] private bool showPinLocked;
+    [ObservableProperty] private bool showChangeForm;
+    [ObservableProperty] private bool canChange;
+    [ObservableProperty] private bool isChangeRunning;
+    [ObservableProperty] private bool showUnblockForm;
+    [ObservableProperty] private bool canUnblock;
+    [ObservableProperty] private bool isUnblockRunning;
 
-    [ObservablePropertyAttribute] private bool showFormatDone;
-    [ObservablePropertyAttribute] private bool showChooseType;                  // Хоёр сонголт
-    [ObservablePropertyAttribute] private bool showRevokeFirst;
-    [ObservablePropertyAttribute] private bool isRevokeChecking;
+    [ObservableProperty] private bool showFormatDone;
+    [ObservableProperty] private bool showChooseType;                  // Хоёр сонголт
+    [ObservableProperty] private bool showRevokeFirst;
+    [ObservableProperty] private bool isRevokeChecking;
 
-    [ObservablePropertyAttribute] private bool showInitConfirm;
-    [ObservablePropertyAttribute] private bool showInitFormPanel;
-    [ObservablePropertyAttribute] private bool showFormatTypeFixed;
-    [ObservablePropertyAttribute] private bool showFormatOrgPicker;             // харьяалал сонгох
-    [ObservablePropertyAttribute] private bool canRunInit;
-    [ObservablePropertyAttribute] private bool isInitRunning;
+    [ObservableProperty] private bool showInitConfirm;
+    [ObservableProperty] private bool showInitFormPanel;
+    [ObservableProperty] private bool showFormatTypeFixed;
+    [ObservableProperty] private bool showFormatOrgPicker;             // харьяалал сонгох
+    [ObservableProperty] private bool canRunInit;
+    [ObservableProperty] private bool isInitRunning;
 }
