@@ -98,7 +98,7 @@ internal sealed class WebView2PdfSignatureVerifier(Func<Panel> host) : IPdfSigna
         ArgumentNullException.ThrowIfNull(pdf);
 
         // Cheap gate before a browser process spins up.
-        if (pdf.Length > 10 * 1024 * 1024) return PdfVerifyOutcome.Failure(VerifyError.NotVerified);
+        if (pdf.Length > SignatureVerifyRules.MaxBytes) return PdfVerifyOutcome.Failure(VerifyError.NotVerified);
 
         // The validator page comes from the bundled assets.
         var page = PdfValidatorAssets.Page();
