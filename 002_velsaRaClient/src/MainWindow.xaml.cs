@@ -252,14 +252,12 @@ public sealed partial class MainWindow : Window, IDisposable
 
         // These two routes take their title straight from resources; any other route uses the
         // selected menu item's label, or empty when nothing is selected.
-        var currentPageTitle = _navigation.CurrentRoute switch
+        PageTitle.Text = _navigation.CurrentRoute switch
         {
             "certificates" => localization.GetString("Nav_Certificates"),
             "home" => localization.GetString("Nav_Home"),
             _ => _shell.SelectedItem?.Label ?? string.Empty,
         };
-
-        PageTitle.Text = currentPageTitle;
 
         DemoBadge.Visibility = authenticated && _shell.IsDemo ? Visibility.Visible : Visibility.Collapsed;
         DemoBadgeText.Text = localization.GetString("Demo_Badge");

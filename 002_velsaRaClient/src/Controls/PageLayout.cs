@@ -123,14 +123,12 @@ internal static class PageLayout
         // This changes the caller's panel: 28 on all four sides.
         body.Padding = new Thickness(28);
 
-        var scroller = new ScrollViewer
+        return new ScrollViewer
         {
             Content = body,
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
             HorizontalScrollMode = ScrollMode.Disabled,
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled
         };
-
-        return scroller;
     }
 }
