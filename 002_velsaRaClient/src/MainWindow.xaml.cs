@@ -61,9 +61,9 @@ public sealed partial class MainWindow : Window, IDisposable
             (int)Math.Min(760 * scale, area.Height - 80)));
 
         // Theme resources are applied only when the concrete ThemeService is registered.
-        if (App.Services.GetRequiredService<IThemeService>() is ThemeService ts)
+        if (App.Services.GetRequiredService<IThemeService>() is ThemeService themeService)
         {
-            ts.ApplyToRoot(RootLayout);
+            themeService.ApplyToRoot(RootLayout);
         }
 
         _shell = App.Services.GetRequiredService<ShellViewModel>();

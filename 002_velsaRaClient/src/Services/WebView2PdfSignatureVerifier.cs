@@ -141,18 +141,18 @@ internal sealed class WebView2PdfSignatureVerifier(Func<Panel> host) : IPdfSigna
             }
 
             var core = webView.CoreWebView2;
-            var s = core.Settings;
-            s.AreDevToolsEnabled = false;
-            s.AreDefaultContextMenusEnabled = false;
-            s.AreDefaultScriptDialogsEnabled = false;
-            s.AreHostObjectsAllowed = false;
-            s.AreBrowserAcceleratorKeysEnabled = false;
-            s.IsStatusBarEnabled = false;
-            s.IsZoomControlEnabled = false;
-            s.IsPasswordAutosaveEnabled = false;
-            s.IsGeneralAutofillEnabled = false;
-            s.IsScriptEnabled = true;        // the validator needs script…
-            s.IsWebMessageEnabled = true;    // …and message exchange
+            var settings = core.Settings;
+            settings.AreDevToolsEnabled = false;
+            settings.AreDefaultContextMenusEnabled = false;
+            settings.AreDefaultScriptDialogsEnabled = false;
+            settings.AreHostObjectsAllowed = false;
+            settings.AreBrowserAcceleratorKeysEnabled = false;
+            settings.IsStatusBarEnabled = false;
+            settings.IsZoomControlEnabled = false;
+            settings.IsPasswordAutosaveEnabled = false;
+            settings.IsGeneralAutofillEnabled = false;
+            settings.IsScriptEnabled = true;        // the validator needs script…
+            settings.IsWebMessageEnabled = true;    // …and message exchange
 
             // Both results are set from WebView2 event handlers. Asynchronous continuations stop
             // the awaiting code from running inline inside those handlers.
@@ -192,10 +192,10 @@ internal sealed class WebView2PdfSignatureVerifier(Func<Panel> host) : IPdfSigna
             core.NavigationCompleted += (sender, e) => { if (!e.IsSuccess) _ = ready.TrySetResult(false); };
             core.WebMessageReceived += (sender, e) =>
             {
-                string kind;
-                try { kind = e.TryGetWebMessageAsString() ?? string.Empty; }
+                string message;
+                try { message = e.TryGetWebMessageAsString() ?? string.Empty; }
                 catch (ArgumentException) { return; }   // non-string payload: drop silently
-                var parsed = Reply.Read(kind);
+                var parsed = Reply.Read(message);
                 if (parsed is null) return;             // a page posting arbitrary strings
                 // TrySetResult means repeated ready messages, or replies arriving after the first
                 // one, are ignored.

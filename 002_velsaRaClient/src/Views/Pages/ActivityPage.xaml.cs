@@ -16,8 +16,8 @@ public sealed partial class ActivityPage : Page
     {
         ViewModel = App.Services.GetRequiredService<ActivityViewModel>();
         InitializeComponent();
-        var l = App.Services.GetRequiredService<ILocalizationService>();
-        _ = new PersonListView<LogRow>(this, ViewModel, l.GetString("Nav_Activity"), Row);
+        var localization = App.Services.GetRequiredService<ILocalizationService>();
+        _ = new PersonListView<LogRow>(this, ViewModel, localization.GetString("Nav_Activity"), Row);
     }
 
     protected override void OnNavigatedTo(NavigationEventArgs e)

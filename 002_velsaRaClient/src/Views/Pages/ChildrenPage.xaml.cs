@@ -94,11 +94,11 @@ public sealed partial class ChildrenPage : Page
             if (string.IsNullOrWhiteSpace(v)) continue;
             // A column is added only for a non-empty date, so the column count before adding is
             // the new field's index. With one date, that field fills the row.
-            var i = dates.ColumnDefinitions.Count;
+            var column = dates.ColumnDefinitions.Count;
             dates.ColumnDefinitions.Add(new ColumnDefinition());
-            var f = Controls.PageLayout.Field(loc.GetString(k), v);
-            Grid.SetColumn(f, i);
-            dates.Children.Add(f);
+            var dateField = Controls.PageLayout.Field(loc.GetString(k), v);
+            Grid.SetColumn(dateField, column);
+            dates.Children.Add(dateField);
         }
 
         // The divider appears only when at least one date is shown.

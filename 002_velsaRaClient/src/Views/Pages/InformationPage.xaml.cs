@@ -65,12 +65,12 @@ public sealed partial class InformationPage : Page
         // resources. Adding a key here requires adding both strings.
         foreach (var k in new[] { "Login", "Sign", "Trouble" })
         {
-            var s = PageLayout.Column(4);
-            var t = PageLayout.Text(L("Help_Step_" + k + "_Title"));
-            t.FontWeight = FontWeights.SemiBold;
-            s.Children.Add(t);
-            s.Children.Add(PageLayout.Text(L("Help_Step_" + k + "_Body"), "SubtleSubtitleTextBlock"));
-            steps.Children.Add(s);
+            var step = PageLayout.Column(4);
+            var stepTitle = PageLayout.Text(L("Help_Step_" + k + "_Title"));
+            stepTitle.FontWeight = FontWeights.SemiBold;
+            step.Children.Add(stepTitle);
+            step.Children.Add(PageLayout.Text(L("Help_Step_" + k + "_Body"), "SubtleSubtitleTextBlock"));
+            steps.Children.Add(step);
         }
         root.Children.Add(PageLayout.Card(steps));
 
@@ -158,10 +158,10 @@ public sealed partial class InformationPage : Page
     /// </summary>
     private static void AddCard(StackPanel parent, string title, params string[] lines)
     {
-        var p = PageLayout.Column(10);
-        p.Children.Add(PageLayout.Text(title, "SectionTitleTextBlock"));
-        foreach (var l in lines) p.Children.Add(PageLayout.Text(l, "SubtleSubtitleTextBlock"));
-        parent.Children.Add(PageLayout.Card(p));
+        var panel = PageLayout.Column(10);
+        panel.Children.Add(PageLayout.Text(title, "SectionTitleTextBlock"));
+        foreach (var l in lines) panel.Children.Add(PageLayout.Text(l, "SubtleSubtitleTextBlock"));
+        parent.Children.Add(PageLayout.Card(panel));
     }
 
     // ── PRIVACY ────────────────────────────────────────────────────────────
@@ -169,15 +169,15 @@ public sealed partial class InformationPage : Page
     {
         root.Children.Add(PageLayout.Header(L("Nav_Privacy"), L("Privacy_Subtitle")));
 
-        var p = PageLayout.Column(10);
-        p.Children.Add(PageLayout.Text(L("Privacy_Full_Title"), "SectionTitleTextBlock"));
-        p.Children.Add(PageLayout.Text(L("Privacy_Full_Body"), "SubtleSubtitleTextBlock"));
-        p.Children.Add(new HyperlinkButton
+        var policy = PageLayout.Column(10);
+        policy.Children.Add(PageLayout.Text(L("Privacy_Full_Title"), "SectionTitleTextBlock"));
+        policy.Children.Add(PageLayout.Text(L("Privacy_Full_Body"), "SubtleSubtitleTextBlock"));
+        policy.Children.Add(new HyperlinkButton
         {
             Content = L("Privacy_Full_Link"),
             NavigateUri = new Uri("https://portal.example/privacy")
         });
-        root.Children.Add(PageLayout.Card(p));
+        root.Children.Add(PageLayout.Card(policy));
 
         AddCard(root, L("Privacy_Stored_Title"),
             L("Privacy_Stored_Session"), L("Privacy_Stored_Settings"), L("Privacy_Stored_Files"), L("Privacy_Stored_Logs"));
@@ -204,21 +204,21 @@ public sealed partial class InformationPage : Page
     {
         root.Children.Add(PageLayout.Header(L("Nav_Lock"), L("Lock_Subtitle")));
 
-        var c = PageLayout.Column(16);
-        c.Padding = new Microsoft.UI.Xaml.Thickness(0, 14, 0, 14);
+        var panel = PageLayout.Column(16);
+        panel.Padding = new Microsoft.UI.Xaml.Thickness(0, 14, 0, 14);
         var lockIcon = new FontIcon { Glyph = "\uE72E", FontSize = 26, Foreground = PageLayout.Brush("EidDangerBrush"),
             HorizontalAlignment = HorizontalAlignment.Center };
-        c.Children.Add(lockIcon);
+        panel.Children.Add(lockIcon);
         var title = PageLayout.Text(L("Lock_Title"));
         title.FontSize = 16;
         title.FontWeight = FontWeights.Bold;
         title.HorizontalAlignment = HorizontalAlignment.Center;
-        c.Children.Add(title);
+        panel.Children.Add(title);
         var body = PageLayout.Text(L("Lock_Body"), "SubtleSubtitleTextBlock");
         body.MaxWidth = 380;
         body.TextAlignment = TextAlignment.Center;
         body.HorizontalAlignment = HorizontalAlignment.Center;
-        c.Children.Add(body);
+        panel.Children.Add(body);
 
         var doLock = new Button
         {
@@ -237,7 +237,7 @@ public sealed partial class InformationPage : Page
             await App.Services.GetRequiredService<ICitizenAuthService>().LogoutAsync();
             App.Services.GetRequiredService<INavigationService>().NavigateTo("login");
         };
-        c.Children.Add(doLock);
-        root.Children.Add(PageLayout.Card(c));
+        panel.Children.Add(doLock);
+        root.Children.Add(PageLayout.Card(panel));
     }
 }

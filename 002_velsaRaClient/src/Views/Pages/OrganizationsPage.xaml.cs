@@ -16,8 +16,8 @@ public sealed partial class OrganizationsPage : Page
     {
         ViewModel = App.Services.GetRequiredService<OrganizationsViewModel>();
         InitializeComponent();
-        var l = App.Services.GetRequiredService<ILocalizationService>();
-        _ = new PersonListView<OrgRow>(this, ViewModel, l.GetString("Nav_MyOrganizations"), Row);
+        var localization = App.Services.GetRequiredService<ILocalizationService>();
+        _ = new PersonListView<OrgRow>(this, ViewModel, localization.GetString("Nav_MyOrganizations"), Row);
     }
 
     protected override void OnNavigatedTo(NavigationEventArgs e)

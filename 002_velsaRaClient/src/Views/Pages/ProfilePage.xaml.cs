@@ -63,8 +63,8 @@ public sealed partial class ProfilePage : Page, IDisposable
             return;
         }
 
-        var m = profileResult.Value;
-        if (m.Organization is { } org)
+        var profile = profileResult.Value;
+        if (profile.Organization is { } org)
         {
             body.Children.Add(PageLayout.Card(
                 PageLayout.Field(_l.GetString("Nav_MyOrganizations"), $"{org.Name} · {org.Etsi}")));
@@ -83,7 +83,7 @@ public sealed partial class ProfilePage : Page, IDisposable
             VerticalAlignment = VerticalAlignment.Top,
             Child = new TextBlock
             {
-                Text = new string([.. m.FullName.Split(' ', StringSplitOptions.RemoveEmptyEntries).Take(2).Select(x => x[0])]).ToUpperInvariant(),
+                Text = new string([.. profile.FullName.Split(' ', StringSplitOptions.RemoveEmptyEntries).Take(2).Select(x => x[0])]).ToUpperInvariant(),
                 FontSize = 26,
                 FontWeight = FontWeights.Bold,
                 Foreground = PageLayout.Brush("EidAccentBrush"),
@@ -94,7 +94,7 @@ public sealed partial class ProfilePage : Page, IDisposable
 
         var info = PageLayout.Column(8);
         Grid.SetColumn(info, 1);
-        var nameLine = PageLayout.Text(m.FullName, "HeroTitleTextBlock");
+        var nameLine = PageLayout.Text(profile.FullName, "HeroTitleTextBlock");
         var statusRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10 };
         statusRow.Children.Add(nameLine);
         statusRow.Children.Add(new Border
@@ -105,25 +105,25 @@ public sealed partial class ProfilePage : Page, IDisposable
             VerticalAlignment = VerticalAlignment.Center,
             Child = new TextBlock
             {
-                Text = m.Status.Equals("active", StringComparison.OrdinalIgnoreCase) ? _l.GetString("Profile_Active") : m.Status,
+                Text = profile.Status.Equals("active", StringComparison.OrdinalIgnoreCase) ? _l.GetString("Profile_Active") : profile.Status,
                 Foreground = new SolidColorBrush(Colors.White),
                 FontSize = 12
             }
         });
         info.Children.Add(statusRow);
-        if (!string.IsNullOrWhiteSpace(m.RegNumber))
-            info.Children.Add(PageLayout.Field(_l.GetString("Login_Result_NationalId"), m.RegNumber));
-        if (!string.IsNullOrWhiteSpace(m.NationalId))
-            info.Children.Add(PageLayout.Field(_l.GetString("Profile_CivilId"), m.NationalId));
+        if (!string.IsNullOrWhiteSpace(profile.RegNumber))
+            info.Children.Add(PageLayout.Field(_l.GetString("Login_Result_NationalId"), profile.RegNumber));
+        if (!string.IsNullOrWhiteSpace(profile.NationalId))
+            info.Children.Add(PageLayout.Field(_l.GetString("Profile_CivilId"), profile.NationalId));
         hero.Children.Add(info);
         body.Children.Add(PageLayout.Card(hero));
-        body.Children.Add(PageLayout.Card(PageLayout.Field(_l.GetString("Profile_Name"), m.FullName)));
+        body.Children.Add(PageLayout.Card(PageLayout.Field(_l.GetString("Profile_Name"), profile.FullName)));
 
         var statsGrid = new AdaptiveCardPanel { MaxColumns = 2, MinColumnWidth = 220, Spacing = 14 };
-        statsGrid.Children.Add(PageLayout.Stat("\uE928", _l.GetString("Profile_Kyc"), ProfileLabels.Kyc(m.KycLevel, _l)));
-        statsGrid.Children.Add(PageLayout.Stat("\uE73E", _l.GetString("Profile_Verification"), ProfileLabels.Verification(m.KycLevel)));
+        statsGrid.Children.Add(PageLayout.Stat("\uE928", _l.GetString("Profile_Kyc"), ProfileLabels.Kyc(profile.KycLevel, _l)));
+        statsGrid.Children.Add(PageLayout.Stat("\uE73E", _l.GetString("Profile_Verification"), ProfileLabels.Verification(profile.KycLevel)));
         statsGrid.Children.Add(PageLayout.Stat("\uE77B", _l.GetString("Profile_Status"),
-            m.Status.Equals("active", StringComparison.OrdinalIgnoreCase) ? _l.GetString("Profile_Active") : m.Status));
+            profile.Status.Equals("active", StringComparison.OrdinalIgnoreCase) ? _l.GetString("Profile_Active") : profile.Status));
         var extras = App.Services.GetRequiredService<PersonExtras>();
         // NotLoaded shows a dash and Failed a short failure text; any other state formats the
         // valid certificate count with the current culture.

@@ -207,7 +207,7 @@ public sealed partial class TokenReaderPage : Page, IDisposable
 
             // A failure to list citizen certificates does not stop the read. Only the organization
             // line is left out for each certificate.
-            var verifyCertificates = await App.Services.GetRequiredService<ICitizenCertificateService>().ListAsync(ct);
+            var citizenCertificates = await App.Services.GetRequiredService<ICitizenCertificateService>().ListAsync(ct);
             if (ct.IsCancellationRequested)
             {
                 return;
@@ -247,7 +247,7 @@ public sealed partial class TokenReaderPage : Page, IDisposable
                 row.Children.Add(Text("SN " + cert.SerialNumber + " · " + cert.NotAfter.ToString("yyyy.MM.dd", System.Globalization.CultureInfo.InvariantCulture) + " · " + der.Length.ToString(System.Globalization.CultureInfo.InvariantCulture) + " B", "LabelTextBlock"));
                 // The organization is looked up by matching the DER bytes against the citizen's
                 // certificate list.
-                TokenOrganization? org = verifyCertificates.IsSuccess ? TokenCertificateScope.Find(der, verifyCertificates.Value.Certificates)?.Organization : null;
+                TokenOrganization? org = citizenCertificates.IsSuccess ? TokenCertificateScope.Find(der, citizenCertificates.Value.Certificates)?.Organization : null;
                 if (org is not null)
                 {
                     row.Children.Add(Field(L("Nav_MyOrganizations"), org.Name + " · " + org.Etsi));
