@@ -32,8 +32,8 @@ public sealed partial class TokensPage : Page
     private const string TabPreferenceKey = "tokens.tab";
     private const string OtherTab = "other";
 
-    private static readonly TabUnderlineBrushConverter Underline = new TabUnderlineBrushConverter();
-    private static readonly TabForegroundBrushConverter Foreground = new TabForegroundBrushConverter();
+    private static readonly TabUnderlineBrushConverter TabUnderline = new TabUnderlineBrushConverter();
+    private static readonly TabForegroundBrushConverter TabForeground = new TabForegroundBrushConverter();
 
     public TokensViewModel ViewModel { get; }
 
@@ -132,10 +132,10 @@ public sealed partial class TokensPage : Page
         OtherPanel.Visibility = other ? Visibility.Visible : Visibility.Collapsed;
 
         // Tab accent underline and text colour.
-        ZalberexTabLine.BorderBrush = (Microsoft.UI.Xaml.Media.Brush)Underline.Convert(!other, typeof(object), null, string.Empty);
-        OtherTabLine.BorderBrush = (Microsoft.UI.Xaml.Media.Brush)Underline.Convert(other, typeof(object), null, string.Empty);
-        ZalberexTabText.Foreground = (Microsoft.UI.Xaml.Media.Brush)Foreground.Convert(!other, typeof(object), null, string.Empty);
-        OtherTabText.Foreground = (Microsoft.UI.Xaml.Media.Brush)Foreground.Convert(other, typeof(object), null, string.Empty);
+        ZalberexTabLine.BorderBrush = (Microsoft.UI.Xaml.Media.Brush)TabUnderline.Convert(!other, typeof(object), null, string.Empty);
+        OtherTabLine.BorderBrush = (Microsoft.UI.Xaml.Media.Brush)TabUnderline.Convert(other, typeof(object), null, string.Empty);
+        ZalberexTabText.Foreground = (Microsoft.UI.Xaml.Media.Brush)TabForeground.Convert(!other, typeof(object), null, string.Empty);
+        OtherTabText.Foreground = (Microsoft.UI.Xaml.Media.Brush)TabForeground.Convert(other, typeof(object), null, string.Empty);
 
         if (remember)
             PreferenceStore.Write(TabPreferenceKey, other ? OtherTab : "zalberex");
