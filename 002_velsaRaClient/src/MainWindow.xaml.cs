@@ -61,9 +61,9 @@ public sealed partial class MainWindow : Window, IDisposable
             (int)Math.Min(760 * scale, area.Height - 80)));
 
         // Theme resources are applied only when the concrete ThemeService is registered.
-        if (App.Services.GetRequiredService<IThemeService>() is ThemeService ts)
+        if (App.Services.GetRequiredService<IThemeService>() is ThemeService themeService)
         {
-            ts.ApplyToRoot(RootLayout);
+            themeService.ApplyToRoot(RootLayout);
         }
 
         _shell = App.Services.GetRequiredService<ShellViewModel>();
@@ -252,14 +252,12 @@ public sealed partial class MainWindow : Window, IDisposable
 
         // These two routes take their title straight from resources; any other route uses the
         // selected menu item's label, or empty when nothing is selected.
-        var currentPageTitle = _navigation.CurrentRoute switch
+        PageTitle.Text = _navigation.CurrentRoute switch
         {
             "certificates" => localization.GetString("Nav_Certificates"),
             "home" => localization.GetString("Nav_Home"),
             _ => _shell.SelectedItem?.Label ?? string.Empty,
         };
-
-        PageTitle.Text = currentPageTitle;
 
         DemoBadge.Visibility = authenticated && _shell.IsDemo ? Visibility.Visible : Visibility.Collapsed;
         DemoBadgeText.Text = localization.GetString("Demo_Badge");
