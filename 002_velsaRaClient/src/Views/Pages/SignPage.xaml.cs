@@ -4,6 +4,7 @@ using System.Linq;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 
+using velsaRa.Application.Abstractions;
 using velsaRa.Client.Controls;
 using velsaRa.Client.Services;
 using velsaRa.Presentation.ViewModels.Pages;
@@ -179,7 +180,7 @@ public sealed partial class SignPage : Page
         // The size comes from file metadata before any read, so an oversized file is never loaded
         // into memory. RejectFile(true) marks this size case; the pick and drop failure paths pass
         // false.
-        if (new System.IO.FileInfo(path).Length > 10223616L)
+        if (new System.IO.FileInfo(path).Length > PdfSigning.MaxPdfBytes)
         {
             ViewModel.RejectFile(true);
             return;
