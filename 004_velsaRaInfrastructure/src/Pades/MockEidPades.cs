@@ -34,15 +34,15 @@ public sealed class MockEidPades : IEidPades
         ArgumentNullException.ThrowIfNull(options);
 
         if (pdf.Length > PdfSigning.MaxPdfBytes)
-            return Result<PadesPrepared>.Failure(ApiError.BadRequest("PDF_TOO_LARGE"));
+            return Result<PadesPrepared>.Failure(ApiError.BadRequest(PadesErrors.PdfTooLarge));
         if (pdf.Length < 5 || !pdf.AsSpan(0, 5).SequenceEqual("%PDF-"u8))
-            return Result<PadesPrepared>.Failure(ApiError.BadRequest("PDF_INVALID"));
+            return Result<PadesPrepared>.Failure(ApiError.BadRequest(PadesErrors.PdfInvalid));
         if (options.SignerCert is not { Length: > 0 })
-            return Result<PadesPrepared>.Failure(ApiError.BadRequest("STATE_INVALID"));
+            return Result<PadesPrepared>.Failure(ApiError.BadRequest(PadesErrors.StateInvalid));
         if (options.VerifyPage &&
             (string.IsNullOrWhiteSpace(options.FileName) || options.FileName!.Length > PdfSigning.MaxFileNameLength ||
              !options.FileName.IsNormalized(NormalizationForm.FormC)))
-            return Result<PadesPrepared>.Failure(ApiError.BadRequest("PDF_INVALID", "fileName"));
+            return Result<PadesPrepared>.Failure(ApiError.BadRequest(PadesErrors.PdfInvalid, "fileName"));
 
         var docId = Guid.NewGuid().ToString("D");
         var pdfHash = SHA256.HashData(pdf);
@@ -75,13 +75,13 @@ public sealed class MockEidPades : IEidPades
         ArgumentNullException.ThrowIfNull(pdf);
         ArgumentNullException.ThrowIfNull(appearance);
         if (pdf.Length < 5 || !pdf.AsSpan(0, 5).SequenceEqual("%PDF-"u8))
-            return Result<PadesSuggestion>.Failure(ApiError.BadRequest("PDF_INVALID"));
+            return Result<PadesSuggestion>.Failure(ApiError.BadRequest(PadesErrors.PdfInvalid));
         var a = appearance;
         // Only single-page placement on a fixed A4-sized page is modelled, so any later page or an
         // overflowing box is rejected.
         if (a.Page > 1 || a.X < 0 || a.Y < 0 || a.Width <= 0 || a.Height <= 0 ||
             a.X + a.Width > PageWidth || a.Y + a.Height > PageHeight)
-            return Result<PadesSuggestion>.Failure(ApiError.BadRequest("REQUEST_INVALID"));
+            return Result<PadesSuggestion>.Failure(ApiError.BadRequest(PadesErrors.RequestInvalid));
         return Result<PadesSuggestion>.Success(new PadesSuggestion(
             new PadesPlacement(1, a.X, a.Y, a.Width, a.Height, PadesPlacementStatus.Custom),
             PageWidth, PageHeight, 1));
@@ -97,12 +97,12 @@ public sealed class MockEidPades : IEidPades
         // Unparsable state, a missing field or a digest that is not 32 bytes all map to
         // STATE_INVALID.
         if (s is not { Pdf: not null, Cert: not null, Dtbs.Length: 32, DocId.Length: > 0 })
-            return Task.FromResult(Result<PadesCompleted>.Failure(ApiError.BadRequest("STATE_INVALID")));
+            return Task.FromResult(Result<PadesCompleted>.Failure(ApiError.BadRequest(PadesErrors.StateInvalid)));
 
         // The signature is checked over the stored digest, not the PDF, so a signature from
         // Prepare's dtbs is the only kind that passes.
         if (!Verifies(s.Cert, s.Dtbs, signature))
-            return Task.FromResult(Result<PadesCompleted>.Failure(ApiError.BadRequest("SIGNATURE_INVALID")));
+            return Task.FromResult(Result<PadesCompleted>.Failure(ApiError.BadRequest(PadesErrors.SignatureInvalid)));
 
         _logger.LogWarning("PAdES core is the mock: the produced PDF is not signed");
 

@@ -155,13 +155,13 @@ public sealed class RealEidPades : IEidPades
         return e.Code switch
         {
             EidPadesErrorCode.CertRevokedOrStale
-                when e.InnerException is CertificateRevokedException => ApiError.BadRequest("CERTIFICATE_REVOKED"),
+                when e.InnerException is CertificateRevokedException => ApiError.BadRequest(PadesErrors.CertificateRevoked),
             EidPadesErrorCode.RevocationUnavailable
                 or EidPadesErrorCode.CertRevokedOrStale => ApiError.Server(e.RawCode),
             EidPadesErrorCode.OutputNotFinalized or EidPadesErrorCode.StateInvalid
                 or EidPadesErrorCode.CmsInvalid => ApiError.Internal(e.RawCode),
             EidPadesErrorCode.Internal => ApiError.Internal(
-                string.IsNullOrEmpty(e.RawCode) ? "INTERNAL" : e.RawCode),
+                string.IsNullOrEmpty(e.RawCode) ? PadesErrors.Internal : e.RawCode),
             _ => ApiError.BadRequest(e.RawCode),
         };
     }
@@ -181,6 +181,6 @@ public sealed class RealEidPades : IEidPades
         // The full exception goes to the log only. The client gets a fixed INTERNAL code with no
         // message, so internal details are not exposed.
         _logger.LogError(e, "PAdES {Op}: unexpected {Type}", op, e.GetType().Name);
-        return ApiError.Internal("INTERNAL");
+        return ApiError.Internal(PadesErrors.Internal);
     }
 }
